@@ -42,6 +42,12 @@ namespace DICommon
         public static string DefaultConfigFile = Path.Combine(DefaultConfigurationFolder, diConfigFile);
 
         public static string MySQLDefaultDataFolder = Path.Combine(DefaultConfigurationFolder, "Default Data");
+        /// <summary>
+        /// The shipped MySQL server archive; it unpacks into BaseFolder as MySQLConfigurationFolder
+        /// (bin\mysqld.exe, bin\mysqladmin.exe, my.ini, data).
+        /// </summary>
+        public static string MySQLZipFile = Path.Combine(DefaultConfigurationFolder, "MySQL.zip");
+        public static string MySQLConfigurationFolder = Path.Combine(BaseFolder, "MySQL");
 
         public static string GenericConfigFile = Path.Combine(ConfigurationFolder, "Generic.config");
 

@@ -35,6 +35,7 @@ namespace DICommon
         /// Timer to update time left gui
         /// </summary>
         [XmlIgnore]
+        [JsonIgnore]
         public System.Timers.Timer Timer;
 
         private int importID;
@@ -97,11 +98,13 @@ namespace DICommon
         /// <summary>
         /// Task of document import
         /// </summary>
+        [JsonIgnore]
         public Task ImportTask;
 
         /// <summary>
         /// Task of document extraction
         /// </summary>
+        [JsonIgnore]
         public Task ExtractionTask;
 
         /// <summary>
@@ -112,6 +115,7 @@ namespace DICommon
         /// <summary>
         /// Task of serialize task
         /// </summary>
+        [JsonIgnore]
         public Task SerializerTask;
 
         private bool _btnNewImportEnable = true;
@@ -463,7 +467,7 @@ namespace DICommon
                     this._startSynchronizationExtraction = value;
                 }
 
-                this.OnPropertyChanged("StartSynchronizationDownloadExtraction");
+                this.OnPropertyChanged("StartSynchronizationUploadExtraction");
             }
         }
 
@@ -481,7 +485,7 @@ namespace DICommon
                     this._startSynchronizationDownloadImport = value;
                 }
 
-                this.OnPropertyChanged("StartSynchronizationDownloadImport");
+                this.OnPropertyChanged("StartSynchronizationUploadImport");
             }
         }
 

@@ -1,4 +1,5 @@
-using DataImporterDAO.DIEnum;
+using DataImporterDAO;
+using static DataImporterDAO.DIEnum;
 using DataImporterDAO.Utility;
 using DICommon;
 using DICommon.Helper;
@@ -523,11 +524,7 @@ namespace DICommon
         private static string wordWhere = " WHERE ";
         private static string wordAnd = " AND ";
         private static string idParentNull = " AND document_doc_idparent is null ";
-        /// <summary>
-        /// The OR is not in parentheses, so AND binds first. Any clause appended after this one
-        /// applies only to the doc_id branch.
-        /// </summary>
-        private static string idParentLike = " AND document_doc_idparent = @filterIdParent or doc_id = @filterIdParent ";
+        private static string idParentLike = " AND (document_doc_idparent = @filterIdParent or doc_id = @filterIdParent) ";
         private static string idInternEquals = " AND Doc_Id = @filterIdIntern ";
 
         private static string idDMSSourceLike = " AND Doc_IdSource LIKE CONCAT('%', @filterIdDmsSource, '%') ";
@@ -544,10 +541,10 @@ namespace DICommon
         /// </summary>
         private static string statusLike = " AND ifnull(Doc_ImportStatusId, " + (int)DIEnum.ImportStatus.Notset + @") = @filterStatus ";
         /// <summary>
-        /// Err_Message only exists in document_errormessage. The history FROM does not join that
-        /// table, so this clause needs a query that exposes the column.
+        /// Err_Message only exists in document_errormessage, so the documents are matched through
+        /// their error rows.
         /// </summary>
-        private static string errorMessageLike = " AND Err_Message LIKE CONCAT('%', @filterErrorMessage, '%') ";
+        private static string errorMessageLike = " AND Doc_Id IN (SELECT Document_Doc_Id FROM document_errormessage WHERE Err_Message LIKE CONCAT('%', @filterErrorMessage, '%')) ";
         /// <summary>
         /// {0} is filled with a date formatted yyyy-MM-dd, for example 2020-03-07. With no
         /// wildcard, LIKE works as an exact day match.
@@ -1623,7 +1620,7 @@ namespace DICommon
             }
         }
 
-        public static void UpdateSerializedConfiguration(int configID, DataImporterDAO.MirovelConfig mirovelConfig)
+        public static void UpdateSerializedConfiguration(int configID, DICommon.MirovelConfig mirovelConfig)
         {
             try
             {
@@ -1633,7 +1630,7 @@ namespace DICommon
                     myCommand.Connection = Utility.MySqlConnectionInstance;
                     myCommand.CommandText = updateSerializedConfig;
                     myCommand.Parameters.Add(new MySqlParameter("@configID", MySqlDbType.Int32) { Value = configID });
-                    myCommand.Parameters.Add(new MySqlParameter("@serializedConfig", MySqlDbType.Blob) { Value = ObjectXMLSerializer<DataImporterDAO.MirovelConfig>.ObjectToByteArray(mirovelConfig) });
+                    myCommand.Parameters.Add(new MySqlParameter("@serializedConfig", MySqlDbType.Blob) { Value = ObjectXMLSerializer<DICommon.MirovelConfig>.ObjectToByteArray(mirovelConfig) });
 
                     myCommand.ExecuteNonQuery();
                 }
@@ -2435,37 +2432,37 @@ namespace DICommon
                                 {
                                     case (int)DIEnum.ConnectorType.Generic:
                                         {
-                                            configuration.SerializedConfig = ObjectXMLSerializer<DataImporterDAO.GenericConfig>.Deserialize(configuration.ByteArrayConfig);
+                                            configuration.SerializedConfig = ObjectXMLSerializer<DICommon.GenericConfig>.Deserialize(configuration.ByteArrayConfig);
                                         }
                                         break;
 
                                     case (int)DIEnum.ConnectorType.Mirovel:
                                         {
-                                            configuration.SerializedConfig = ObjectXMLSerializer<DataImporterDAO.MirovelConfig>.Deserialize(configuration.ByteArrayConfig);
+                                            configuration.SerializedConfig = ObjectXMLSerializer<DICommon.MirovelConfig>.Deserialize(configuration.ByteArrayConfig);
                                         }
                                         break;
 
                                     case (int)DIEnum.ConnectorType.FolderToQueue:
                                         {
-                                            configuration.SerializedConfig = ObjectXMLSerializer<DataImporterDAO.FolderToQueueConfig>.Deserialize(configuration.ByteArrayConfig);
+                                            configuration.SerializedConfig = ObjectXMLSerializer<DICommon.FolderToQueueConfig>.Deserialize(configuration.ByteArrayConfig);
                                         }
                                         break;
 
                                     case (int)DIEnum.ConnectorType.Upload:
                                         {
-                                            configuration.SerializedConfig = ObjectXMLSerializer<DataImporterDAO.UploadConfig>.Deserialize(configuration.ByteArrayConfig);
+                                            configuration.SerializedConfig = ObjectXMLSerializer<DICommon.UploadConfig>.Deserialize(configuration.ByteArrayConfig);
                                         }
                                         break;
 
                                     case (int)DIEnum.ConnectorType.Download:
                                         {
-                                            configuration.SerializedConfig = ObjectXMLSerializer<DataImporterDAO.DownloadConfig>.Deserialize(configuration.ByteArrayConfig);
+                                            configuration.SerializedConfig = ObjectXMLSerializer<DICommon.DownloadConfig>.Deserialize(configuration.ByteArrayConfig);
                                         }
                                         break;
 
                                     case (int)DIEnum.ConnectorType.Synchronization:
                                         {
-                                            configuration.SerializedConfig = ObjectXMLSerializer<DataImporterDAO.SynchronizationConfig>.Deserialize(configuration.ByteArrayConfig);
+                                            configuration.SerializedConfig = ObjectXMLSerializer<DICommon.SynchronizationConfig>.Deserialize(configuration.ByteArrayConfig);
                                         }
                                         break;
                                 }

@@ -10,6 +10,20 @@ namespace DICommon
     public class SharedFolder
     {
         /// <summary>
+        /// Other names of the configuration types (configuration.Config_Type, DIEnum.CONFIGTYPE_*):
+        /// QueueToFolder is Upload, Indexation is Download, Sync is Synchronization.
+        /// </summary>
+        public enum DataImportConfigType
+        {
+            Generic = DIEnum.CONFIGTYPE_GENERIC,
+            Mirovel = DIEnum.CONFIGTYPE_MIROVEL,
+            FolderToQueue = DIEnum.CONFIGTYPE_FOLDERTOQUEUE,
+            QueueToFolder = DIEnum.CONFIGTYPE_UPLOAD,
+            Indexation = DIEnum.CONFIGTYPE_DOWNLOAD,
+            Sync = DIEnum.CONFIGTYPE_SYNCHRONIZATION
+        }
+
+        /// <summary>
         /// Gets or sets a value indicating whether [include sous folder].
         /// </summary>
         /// <value>

@@ -5,7 +5,7 @@ using DataImporterDAO;
 using DataImporterDAO.Utility;
 using Xunit;
 
-namespace DataImporter.Tests
+namespace DataImporterTests
 {
     public class DaoTests
     {

@@ -1,5 +1,5 @@
 using DataImporterDAO;
-using DataImporterDAO.DIEnum;
+using static DataImporterDAO.DIEnum;
 using DICommon.Resources;
 using MySql.Data.MySqlClient;
 using Newtonsoft.Json;
@@ -670,12 +670,12 @@ namespace DICommon.DMS
             catch (SyviRioApi.Common.ObException ex)
             {
                 LogManager.Error("Error getting document types", typeof(DMSHelper), ex);
-                throw new Exception(GetExceptionMessage(ex, Exception));
+                throw new Exception(GetExceptionMessage(ex, ObException));
             }
             catch (WebException ex)
             {
                 LogManager.Error("Error getting document types", typeof(DMSHelper), ex);
-                throw new Exception(GetExceptionMessage(ex, Exception));
+                throw new Exception(GetExceptionMessage(ex, WebException));
             }
             catch (Exception ex)
             {
@@ -907,7 +907,7 @@ namespace DICommon.DMS
                 {
                     // WebException statuses are mapped to friendly texts. Other statuses are
                     // looked up as resource keys DataImporter_DmsHelper_Error_<Status>. A missing
-                    // key makes GetString return null.
+                    // key gives the default error text.
                     case WebException:
                         message = ((WebException)ex).Status.ToString();
                         if (message.ToUpper() == "TIMEOUT")
@@ -925,7 +925,7 @@ namespace DICommon.DMS
                         else
                         {
                             string key = "DataImporter_DmsHelper_Error_" + message;
-                            message = Resource.ResourceManager.GetString(key);
+                            message = string.IsNullOrEmpty(Resource.ResourceManager.GetString(key)) ? Resource.DataImporter_DmsHelper_Error_DefaultError : Resource.ResourceManager.GetString(key);
                         }
                         break;
                     case ObException:

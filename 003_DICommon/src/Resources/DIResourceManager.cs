@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using System.Reflection;
 using System.Resources;
-using OpenBeeApi.Common;
+using SyviRioApi.Common;
 
 namespace DICommon.Resources
 {

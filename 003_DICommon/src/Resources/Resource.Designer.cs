@@ -689,6 +689,12 @@ namespace DICommon.Resources {
             }
         }
         
+        public static string DataImporter_InstallMySQLInProgress {
+            get {
+                return ResourceManager.GetString("DataImporter_InstallMySQLInProgress", resourceCulture);
+            }
+        }
+        
         public static string DataImporter_InvalidConfig {
             get {
                 return ResourceManager.GetString("DataImporter_InvalidConfig", resourceCulture);
@@ -836,6 +842,24 @@ namespace DICommon.Resources {
         public static string DataImporter_Minutes {
             get {
                 return ResourceManager.GetString("DataImporter_Minutes", resourceCulture);
+            }
+        }
+        
+        public static string DataImporter_MySQLConfirmPassword {
+            get {
+                return ResourceManager.GetString("DataImporter_MySQLConfirmPassword", resourceCulture);
+            }
+        }
+        
+        public static string DataImporter_MySQLConfirmPasswordErrorMessage {
+            get {
+                return ResourceManager.GetString("DataImporter_MySQLConfirmPasswordErrorMessage", resourceCulture);
+            }
+        }
+        
+        public static string DataImporter_MySQL_SuccessfullyInstalled {
+            get {
+                return ResourceManager.GetString("DataImporter_MySQL_SuccessfullyInstalled", resourceCulture);
             }
         }
         
@@ -1448,6 +1472,12 @@ namespace DICommon.Resources {
         public static string DataImporterUI_ButtonSuspendTooltip {
             get {
                 return ResourceManager.GetString("DataImporterUI_ButtonSuspendTooltip", resourceCulture);
+            }
+        }
+        
+        public static string DataImporterUI_CallProcessError {
+            get {
+                return ResourceManager.GetString("DataImporterUI_CallProcessError", resourceCulture);
             }
         }
         

@@ -1,0 +1,12 @@
+namespace DICommon
+{
+    /// <summary>
+    /// Result of DIUtility.CompareVersions: the first version compared with the second.
+    /// </summary>
+    public enum VersionComparator
+    {
+        Lower,
+        Equal,
+        Greater
+    }
+}
