@@ -77,7 +77,7 @@ namespace DataImporterService
                                 }
                             }
 
-                            if (null != config)
+                            if (config.ConfigID != 0)
                             {
                                 int configType = config.ConfigType;
 
@@ -286,6 +286,7 @@ namespace DataImporterService
 
                             //FilingMetadataCheck error --> end import
                             StopImport(dashboardVM);
+                            return;
                         }
                     }
 

@@ -6,13 +6,10 @@ using System.Threading;
 using System.Diagnostics;
 using System.Xml.Serialization;
 using DICommon;
-using DataImporter.ImportPlugins.RISCanevas;
-using DataImporter.ImportPlugins;
-using Docs;
+using DataImporterDAO;
 using System.Threading.Tasks;
 using DIImport;
 using System.Timers;
-using DICommon.Properties;
 using DICommon.DMS;
 
 namespace DataImporterService
@@ -117,10 +114,11 @@ namespace DataImporterService
                                 foreach (var actifImportId in DbAccess.GetActifImports(true))
                                 {                                    
                                     // Temporary = -1 the process is taken care by itself.
-                                    if (actifImportId.Item2 == (int)ImportGridStatus.Executing || actifImportId.Item2 == (int)ImportGridStatus.Exporting || actifImportId.Item2 == (int)ImportGridStatus.ExportInError 
-                                        || actifImportId.Item2 == (int)ImportGridStatus.Importing || actifImportId.Item2 == (int)ImportGridStatus.ImportInError)
+                                    int importStatus = DbAccess.GetStatusImport(actifImportId.Item1);
+                                    if (importStatus == (int)DIEnum.ImportStatus.Executing || importStatus == (int)DIEnum.ImportStatus.Exporting || importStatus == (int)DIEnum.ImportStatus.ExportInError 
+                                        || importStatus == (int)DIEnum.ImportStatus.Importing || importStatus == (int)DIEnum.ImportStatus.ImportInError)
                                     {
-                                        DbAccess.UpdateImportDatesAndStatus(actifImportId.Item1, null, null, (int)ImportGridStatus.Waiting);
+                                        DbAccess.UpdateImportDatesAndStatus(actifImportId.Item1, null, null, (int)DIEnum.ImportStatus.Waiting);
                                     }
                                     else
                                     {
@@ -180,7 +178,7 @@ namespace DataImporterService
 
                 // ForEach blocks until every import in this batch has finished, with at most five
                 // running at once.
-                Parallel.ForEach(DbAccess.GetImportByStatus((int)ImportStatusEnum.New), new ParallelOptions() { MaxDegreeOfParallelism = 5 }, (importID) =>
+                Parallel.ForEach(DbAccess.GetImportByStatus((int)DIEnum.ImportStatus.New), new ParallelOptions() { MaxDegreeOfParallelism = 5 }, (importID) =>
                 {
                     DataImporterProcess.StartImport(importID);
                 });

@@ -398,8 +398,7 @@ namespace DICommon
 
         private const string updateDocumentModificationDate = @"UPDATE Document
                                                                        SET Doc_ModificationDate = @docModificationDate
-                                                                     WHERE Doc_Id = @docId
-                                                                       AND Import_Imp_Id = @Import_Imp_Id";
+                                                                     WHERE Doc_Id = @docId";
 
         private const string updateDocumentsStatus = @"UPDATE Document
                                                               SET Doc_ImportStatusId = @NewStatusId

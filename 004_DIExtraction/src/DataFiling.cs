@@ -168,7 +168,7 @@ namespace DIExtraction
                                         //INSERT METADATA FORMATED WITH TYPE
                                         DIEnum.MetadataTypeEnum? metadataType = null;
                                         //In CSV file a metadata can be defined as numeric or date? If yes we convert it
-                                        if (readLineRow.Length == 3 && readLineRow[2].ToUpper() == DIEnum.MetadataTypeEnum.Numeric.ToString().ToUpper())
+                                        if (readLineRow.Length == 3 && readLineRow[2].ToUpper() == nameof(DIEnum.MetadataTypeEnum.Numeric).ToUpper())
                                         {
                                             metadataType = DIEnum.MetadataTypeEnum.Numeric;
                                         }

@@ -167,7 +167,7 @@ namespace DIExtraction
                         value = ValidateMetadataValue(documentMetadata, metadataNode, value);
                         LogManager.Debug("Metadata XPath " + documentMetadata.MetadataXPath + " value: " + value, typeof(GenericDataExtracter));
 
-                        var idMetadata = DbAccess.InsertDocumentMetadatas(document, documentMetadata.Id, value, MysqlConnection);
+                        DbAccess.InsertDocumentMetadatas(document, documentMetadata.Id, value, MysqlConnection);
                     }
                     else
                     {

@@ -1,5 +1,5 @@
 using DataImporterDAO;
-using DataImporterDAO.DIEnum;
+using static DataImporterDAO.DIEnum;
 using DICommon;
 using DICommon.DMS;
 using DICommon.Helper;

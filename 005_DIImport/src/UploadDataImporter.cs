@@ -1,11 +1,11 @@
 using DataImporterDAO;
-using DataImporterDAO.DIEnum;
+using static DataImporterDAO.DIEnum;
 using DICommon;
 using DICommon.DMS;
 using DICommon.Helper;
 using DICommon.Resources;
 using MySql.Data.MySqlClient;
-using OpenBeeApi;
+using SyviRioApi;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;

@@ -1,10 +1,12 @@
 using DataImporterDAO;
+using static DataImporterDAO.DIEnum;
 using DataImporterUI.Windows.ExploreDMS;
 using DICommon;
 using DICommon.DMS;
 using DICommon.Helper;
+using Resources = DICommon.Resources;
 using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Messaging;
 using MySql.Data.MySqlClient;
 using System;

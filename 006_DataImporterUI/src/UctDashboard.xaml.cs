@@ -49,8 +49,9 @@ namespace DataImporterUI
             refreshTimer.AutoReset = false;
 
             DataImporterUI.ViewModels.ComboboxViewModel uctComboboxVM= new DataImporterUI.ViewModels.ComboboxViewModel(this);
-            this.uctCombobox.DataContext = uctComboboxVM;
+            // The lists are loaded first: the combo boxes read them when the DataContext is set.
             uctComboboxVM.LoadConfigurations();
+            this.uctCombobox.DataContext = uctComboboxVM;
 
             // Started last so the first tick sees the combobox view model already loaded.
             refreshTimer.Start();
@@ -338,8 +339,8 @@ namespace DataImporterUI
                 // by InsertMappingMetadata.
                 for (int i = 0; i < metadatas.Count; i += 2)
                 {
-                    int mdIndexing = DbAccess.InsertMetadata(metadatas[i].IdDMS, fcIndexing.ToString(), isSystemData: null, metadataXPath: "", newImportId, Utility.MySqlConnectionInstance);
-                    int mdDocument = DbAccess.InsertMetadata(metadatas[i + 1].IdDMS, fcDocument.ToString(), isSystemData: null, metadatas[i + 1].MetadataXPath, newImportId, Utility.MySqlConnectionInstance, metadatas[i + 1].MetadataSettings?.Type);
+                    int mdIndexing = DbAccess.InsertMetadata(metadatas[i].IdDMS, fcIndexing.ToString(), isMandatory: null, metadataXPath: "", newImportId, Utility.MySqlConnectionInstance);
+                    int mdDocument = DbAccess.InsertMetadata(metadatas[i + 1].IdDMS, fcDocument.ToString(), isMandatory: null, metadatas[i + 1].MetadataXPath, newImportId, Utility.MySqlConnectionInstance, metadatas[i + 1].MetadataSettings?.Type);
 
                     // Settings rows are written only when present and non-empty.
                     if (metadatas[i + 1].MetadataSettings != null && !metadatas[i + 1].MetadataSettings.IsNullOrEmpty())
@@ -369,8 +370,8 @@ namespace DataImporterUI
                 int fcDocument = DbAccess.InsertFilingCategory("FilingToQueue", newImportId, Utility.MySqlConnectionInstance);
                 DbAccess.InsertMappingFilingCategory(fcDocument, fcIndexing, Utility.MySqlConnectionInstance);
 
-                int mdIndexing = DbAccess.InsertMetadata(Guid.NewGuid().ToString(), fcIndexing.ToString(), isSystemData: null, metadataXPath: "", newImportId, Utility.MySqlConnectionInstance);
-                int mdDocument = DbAccess.InsertMetadata("Login", fcDocument.ToString(), isSystemData: null, metadataXPath: null, newImportId, Utility.MySqlConnectionInstance);
+                int mdIndexing = DbAccess.InsertMetadata(Guid.NewGuid().ToString(), fcIndexing.ToString(), isMandatory: null, metadataXPath: "", newImportId, Utility.MySqlConnectionInstance);
+                int mdDocument = DbAccess.InsertMetadata("Login", fcDocument.ToString(), isMandatory: null, metadataXPath: null, newImportId, Utility.MySqlConnectionInstance);
 
                 DbAccess.InsertMappingMetadata(mdIndexing, mdDocument, Utility.MySqlConnectionInstance);
             }
@@ -393,8 +394,8 @@ namespace DataImporterUI
                 int fcDocument = DbAccess.InsertFilingCategory("Synchronization", newImportId, Utility.MySqlConnectionInstance);
                 DbAccess.InsertMappingFilingCategory(fcDocument, fcIndexing, Utility.MySqlConnectionInstance);
 
-                int mdIndexing = DbAccess.InsertMetadata(Guid.NewGuid().ToString(), fcIndexing.ToString(), isSystemData: null, metadataXPath: "", newImportId, Utility.MySqlConnectionInstance);
-                int mdDocument = DbAccess.InsertMetadata("Type", fcDocument.ToString(), isSystemData: null, metadataXPath: null, newImportId, Utility.MySqlConnectionInstance);
+                int mdIndexing = DbAccess.InsertMetadata(Guid.NewGuid().ToString(), fcIndexing.ToString(), isMandatory: null, metadataXPath: "", newImportId, Utility.MySqlConnectionInstance);
+                int mdDocument = DbAccess.InsertMetadata("Type", fcDocument.ToString(), isMandatory: null, metadataXPath: null, newImportId, Utility.MySqlConnectionInstance);
 
                 DbAccess.InsertMappingMetadata(mdIndexing, mdDocument, Utility.MySqlConnectionInstance);
             }
@@ -536,8 +537,7 @@ namespace DataImporterUI
                   // The control binds to a separate clone from the one kept in dashboardViewModel.
                   this.DataContext = dashbord.Clone();
 
-                  // The second check compares ExtractionGraph with ImportStep, not ImportGraph.
-                  if (this.SelectedImportModified || this.ExtractionGraph.LabelsStep != this?.dashboardViewModel?.ExtractionStep || this.ExtractionGraph.LabelsStep != this?.dashboardViewModel?.ImportStep)
+                  if (this.SelectedImportModified || this.ExtractionGraph.LabelsStep != this?.dashboardViewModel?.ExtractionStep || this.ImportGraph.LabelsStep != this?.dashboardViewModel?.ImportStep)
                   {
                       this.ExtractionGraph.LabelsStep = (double)this.dashboardViewModel.ExtractionStep;
                       this.ExtractionGraph.TicksStep = (double)this.dashboardViewModel.ExtractionStep;

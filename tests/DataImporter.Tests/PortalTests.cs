@@ -16,9 +16,11 @@ namespace DataImporterTests
     /// The portal replacement (stubs/SyviRioApi) as DMSHelper calls it. Each test uses a portal
     /// address of its own, so each starts from an empty portal.
     /// </summary>
-    public class PortalTests
+    public class PortalTests : IDisposable
     {
+        private static readonly string PortalsFolder = Environment.GetEnvironmentVariable("SYVIRIO_PORTAL_DIR") ?? Path.Combine(Path.GetTempPath(), "syvirio-portal");
         private readonly string folder = Path.Combine(Path.GetTempPath(), "PortalTests-" + Guid.NewGuid().ToString("N"));
+        private readonly List<string> portals = new List<string>();
 
         public PortalTests()
         {
@@ -26,9 +28,17 @@ namespace DataImporterTests
             Directory.CreateDirectory(folder);
         }
 
-        private static PortalConfig NewPortal(string login = "user", string password = "secret")
+        public void Dispose()
         {
-            return new PortalConfig { Address = "portal-" + Guid.NewGuid().ToString("N"), Port = 8443, Login = login, Password = password };
+            foreach (string path in portals.Append(folder).Where(Directory.Exists))
+                Directory.Delete(path, true);
+        }
+
+        private PortalConfig NewPortal()
+        {
+            var portal = new PortalConfig { Address = "portal-" + Guid.NewGuid().ToString("N"), Port = 8443, Login = "user", Password = "secret" };
+            portals.Add(Path.Combine(PortalsFolder, portal.Address + "_8443"));
+            return portal;
         }
 
         /// <summary>A DIConfig as the service has it: the API key, no password.</summary>
@@ -198,8 +208,7 @@ namespace DataImporterTests
             Assert.Equal("two", File.ReadAllText(readBack));
             Assert.Equal("x", DMSHelper.GetMetadataList(id.ToString(), diConfig, out _).Single(m => m.idMetadata == "7").value);
             Assert.Equal(DIUtility.CalculateChecksumMd5(false, readBack), Listing(diConfig, "1", Path.Combine(folder, "list.csv")).Single()[1]);
-            string portalFolder = Environment.GetEnvironmentVariable("SYVIRIO_PORTAL_DIR") ?? Path.Combine(Path.GetTempPath(), "syvirio-portal");
-            Assert.Equal("to process", File.ReadAllText(Directory.GetFiles(Path.Combine(portalFolder, portal.Address + "_8443", "queue")).Single()));
+            Assert.Equal("to process", File.ReadAllText(Directory.GetFiles(Path.Combine(portals.Single(), "queue")).Single()));
             Exception missing = Assert.Throws<Exception>(() => DMSHelper.AddDocumentToFolder(diConfig, queued, "x.pdf", "999999", new Document(), false, null));
             Assert.Equal(Resource.DataImporter_DmsHelper_Error_FOLDER_NOTFOUND, missing.Message);
         }

@@ -92,8 +92,7 @@ namespace DIExtraction.Synchronization
                     while (true)
                     {
                         currentDashboardViewModel.EndExtraction = false;
-                        // Reset on every pass, unlike the upload scheduler, so one failure only
-                        // skips the wait for that pass.
+                        // Reset on every pass, so one failure only skips the wait for that pass.
                         bool isEndWithError = false;
                         try
                         {
@@ -113,6 +112,8 @@ namespace DIExtraction.Synchronization
                             System.Threading.Thread.Sleep(1000);
                             currentDashboardViewModel.SuspendOrStopTreatement();
                         }
+                        // Resets the flag so the next pass waits for its own import.
+                        currentDashboardViewModel.ImportFinished = false;
                         DateTime nextExtractionDate = DateTime.Now.AddMinutes(frequency);
                         AddNextExtractionDateMessage(currentDashboardViewModel, nextExtractionDate);
                         LogManager.Info(string.Format("Next extraction on {0}", nextExtractionDate), GetType());

@@ -6,7 +6,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using DICommon;
-using DataImporterDAO.DIEnum;
+using static DataImporterDAO.DIEnum;
 using DICommon.Helper;
 using DICommon.DMS;
 using DIEnum = DataImporterDAO.DIEnum;
@@ -158,7 +158,7 @@ namespace DIExtraction.Upload
                     throw new Exception("PortalFolderId is null");
 
                 var allDocuments = DbAccess.GetDocumentsbyPath(currentDashboardViewModel.ImportID, MysqlConnection);
-                foreach (var doc in DMSHelper.GetFolderFilesModified(currentUploadConfig.PortalFolderId, currentDashboardViewModel, MysqlConnection))
+                foreach (var doc in DMSHelper.GetFolderFilesModified(currentUploadConfig.PortalFolderId, currentDashboardViewModel, MysqlConnection, false))
                 {
                     FolderDocument folderDocument = new FolderDocument
                     {
@@ -440,14 +440,14 @@ namespace DIExtraction.Upload
                     while (true)
                     {
                         LogManager.Debug("Watch for folder Portal files", typeof(UploadDataExtracter));
+                        isErrorFound = false;
                         try
                         {
                             ExtractFiles();
                         }
                         catch (Exception)
                         {
-                            // Once set, this flag is never cleared. After the first failed pass,
-                            // later passes no longer wait for the import to finish.
+                            // A failed pass does not wait for the import to finish.
                             isErrorFound = true;
                             currentDashboardViewModel.AddDIMessage(new DIMessage(DIEnum.ReportAction.DataImportReport, Resources.Resource.DataImporter_ErrorWhileExtraction, "Red"));
                         }

@@ -1,7 +1,7 @@
 using DataImporterDAO;
 using DataImporterUI.Windows;
 using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Messaging;
 using System;
 using System.Collections.Generic;
@@ -136,7 +136,7 @@ namespace DataImporterUI.ViewModels
                 {
                     // A null main window gives null here. A main window of another type throws,
                     // and that is logged.
-                    ImportDetailsWindow historicDetailsWnd = ((MainWindow)Application.Current.MainWindow)?.DetailsWindow;
+                    ImportDetailsWindow historicDetailsWnd = ((DataImporterUI.MainWindow)Application.Current.MainWindow)?.DetailsWindow;
                     if (historicDetailsWnd?.IsVisible == true)
                     {
                         historicDetailsWnd.Close();
@@ -326,8 +326,8 @@ namespace DataImporterUI.ViewModels
             }
             catch (Exception ex)
             {
-                MessageBox.Show(DICommon.Resources.Resource.DataImporter_ErrorDeletingImport, DICommon.Resources.Resource.DataImporterUI_Error, MessageBoxButton.OK, MessageBoxImage.Error);
-                LogManager.Error("Error DoDeleteImportCommand", this.GetType(), ex);
+                MessageBox.Show(DIUtility.GetMessage(ex.Message), DICommon.Resources.Resource.DataImporterUI_Error, MessageBoxButton.OK, MessageBoxImage.Error);
+                LogManager.Error("Error DoRenameImportCommand", this.GetType(), ex);
             }
         }
         public ICommand RenameImportCommand { get; set; }

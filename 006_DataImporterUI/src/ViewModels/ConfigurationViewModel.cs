@@ -1,8 +1,8 @@
 using DataImporterDAO;
-using DataImporterDAO.DIEnum;
+using static DataImporterDAO.DIEnum;
 using DICommon;
 using DICommon.Helper;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -44,8 +44,8 @@ namespace DataImporterUI.ViewModels
                             fileType = genericConfig.FileExtension;
                             break;
                     }
-                    // Each row shows the status of the configuration's last import.
-                    int status = Utility.GetLastImport(config.ConfigID).ImportStatus;
+                    // Each row shows the status of the configuration's last import (0 when it has none).
+                    int status = Utility.GetLastImport(config.ConfigID)?.ImportStatus ?? 0;
                     ConfigurationsList.Add(new ConfigurationItem(config.ConfigID, config.ConfigName, config.ConfigType, status, fileType));
                 }
 
@@ -117,7 +117,7 @@ namespace DataImporterUI.ViewModels
         {
             try
             {
-                ((MainWindow)Application.Current.MainWindow).mainFrame.NavigationService.Navigate(new Uri("Views/Pages/Wizard/MainScreen.xaml", UriKind.RelativeOrAbsolute));
+                ((DataImporterUI.MainWindow)Application.Current.MainWindow).mainFrame.NavigationService.Navigate(new Uri("Views/Pages/Wizard/MainScreen.xaml", UriKind.RelativeOrAbsolute));
                 // The wizard starts from a new, empty configuration held in its static property.
                 ViewModels.Wizard.MainScreenViewModel.Configuration = new Configuration();
             }

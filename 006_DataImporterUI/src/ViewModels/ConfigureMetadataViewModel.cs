@@ -3,7 +3,7 @@ using DataImporterUI.ViewModels.Wizard;
 using DICommon;
 using DICommon.Resources;
 using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Messaging;
 using System;
 using System.Collections.ObjectModel;

@@ -10,6 +10,8 @@ namespace DataImporterUI.Pages.Config
     {
         public ParametersPortal()
         {
+            InitializeComponent();
+
             // Each instance gets its own view model, so its settings state is not shared with
             // other instances of this page.
             this.DataContext = new ParametersPortalViewModel();

@@ -8,16 +8,16 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 using DataImporterDAO;
-using DataImporterDAO.DIEnum;
+using static DataImporterDAO.DIEnum;
 using DICommon;
 using DICommon.DMS;
 using DICommon.Resources;
 using DataImporterUI.ViewModels.Wizard;
 using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Messaging;
-using OpenBeeApi.Common.Serialisation;
-using OpenBeeApi.WSRestV2Response.DocumentTypes;
+using SyviRioApi.Common.Serialisation;
+using SyviRioApi.WSRestV2Response.DocumentTypes;
 
 namespace DataImporterUI.ViewModels.AddFilingCategory
 {
@@ -84,7 +84,7 @@ namespace DataImporterUI.ViewModels.AddFilingCategory
             BrowseCommand = new RelayCommand(DoBrowseCommand, CanBrowseCommand);
             AddDocumentTypeCommand = new RelayCommand(DoAddDocumentTypeCommand, CanAddDocumentTypeCommand);
             TextChangedCommandFolderNaming = new RelayCommand<TextBox>(TextChangedNaming);
-            TextChangedCommandDocumentNaming = new RelayCommand<TextBox>(TextChangedNaming);
+            TextChangedCommandDocumentNaming = new RelayCommand<TextBox>(TextChangedDocumentNaming);
 
             Messenger.Default.Register<LoaderMessage>(this, UpdateLoader);
 
@@ -334,7 +334,7 @@ namespace DataImporterUI.ViewModels.AddFilingCategory
         public RelayCommand<TextBox> TextChangedCommandFolderNaming { get; set; }
 
         /// <summary>
-        /// Shared by both naming boxes. It always applies the folder rules, so '/' is kept. Because
+        /// Folder naming box. It applies the folder rules, so '/' is kept. Because
         /// '&lt;' and '&gt;' count as illegal, placeholders are first masked with '#' and restored
         /// after cleaning. The full "&lt;Name&gt;" must be replaced before the bare "&lt;Name";
         /// otherwise the closing '&gt;' would be stripped. For example, "&lt;Client&gt;/a?b"

@@ -28,7 +28,7 @@ namespace DataImporterUI.ViewModels.AddFilingCategory
             try
             {
                 // A failure is only logged, so children added before the error stay in the tree.
-                foreach (OpenBeeApi.Common.Serialisation.Folder childFolder in DMSHelper.GetFoldersFromParentFolder(DIConfig.DIConfigInstance, this.FolderId))
+                foreach (SyviRioApi.Common.Serialisation.Folder childFolder in DMSHelper.GetFoldersFromParentFolder(DIConfig.DIConfigInstance, this.FolderId))
                 {
                     Children.Add(new FolderViewModel(new FolderPortal(childFolder.folder.idFolder, childFolder.folder.name), this));
                 }

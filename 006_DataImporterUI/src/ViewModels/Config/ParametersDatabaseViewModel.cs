@@ -2,7 +2,7 @@ using DataImporterDAO.Utility;
 using DICommon;
 using DICommon.Resources;
 using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Messaging;
 using System;
 using System.Collections.Generic;
@@ -75,6 +75,7 @@ namespace DataImporterUI.ViewModels.Config
                 // check, both stay null.
                 SaveConfiguration = new RelayCommand(DoSaveConfiguration, CanSaveConfiguration);
                 ConfigureMySQLServer = new RelayCommand(DoConfigureMysql, CanConfigureMysql);
+                CreateMySQLServer = new RelayCommand(DoCreateMySQLServer);
             }
             catch (Exception ex)
             {
@@ -497,7 +498,7 @@ namespace DataImporterUI.ViewModels.Config
                                 // still saved below.
                                 isDBCreationOK = true;
                                 //Clear import jason folder
-                                Helper.Utility.ClearFolder(DIConst.ImportsDataFolder);
+                                DICommon.Helper.Utility.ClearFolder(DIConst.ImportsDataFolder);
                             }
                         }
                         else
@@ -523,12 +524,12 @@ namespace DataImporterUI.ViewModels.Config
                         if (DIConfig.IsPortalConnectionValid())
                         {
                             //Portal configuration is OK
-                            ((MainWindow)Application.Current.MainWindow).leftmenuViewModel.IsMenuVisible = Visibility.Visible;
+                            ((DataImporterUI.MainWindow)Application.Current.MainWindow).leftmenuViewModel.IsMenuVisible = Visibility.Visible;
                         }
                         else
                         {
                             //Portal configuration is KO, display ParametersPortal.xaml view
-                            ((MainWindow)Application.Current.MainWindow).leftmenuViewModel.DoUpdateConfigurationLayoutCommand(@"Views/Pages/Config/ParametersPortal.xaml");
+                            ((DataImporterUI.MainWindow)Application.Current.MainWindow).leftmenuViewModel.DoUpdateConfigurationLayoutCommand(@"Views/Pages/Config/ParametersPortal.xaml");
                             messageBoxText += "\n\n" + Resource.DataImporter_ConfigurePortal;
                         }
                         //Display confirmation message
@@ -560,6 +561,26 @@ namespace DataImporterUI.ViewModels.Config
             catch (Exception ex)
             {
                 LogManager.Error("Exception configuring MySQL", typeof(ParametersDatabaseViewModel), ex);
+            }
+        }
+
+        public ICommand CreateMySQLServer { get; set; }
+
+        /// <summary>
+        /// Opens the MySQL installation window. UpdateUI fills the page from it and closes it once
+        /// the server is installed.
+        /// </summary>
+        public void DoCreateMySQLServer()
+        {
+            try
+            {
+                mysqlConfigurationWindows = new Views.Windows.ParametersMySQL { Owner = Application.Current.MainWindow };
+                mysqlConfigurationWindows.ShowDialog();
+                mysqlConfigurationWindows = null;
+            }
+            catch (Exception ex)
+            {
+                LogManager.Error("Exception opening the MySQL installation window", typeof(ParametersDatabaseViewModel), ex);
             }
         }
 

@@ -10,7 +10,7 @@ using System.Windows;
 using DICommon;
 using DICommon.Resources;
 using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Messaging;
 using ICommand = System.Windows.Input.ICommand;
 

@@ -2,7 +2,7 @@ using DICommon;
 using DICommon.DMS;
 using DICommon.Resources;
 using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using System;
 using System.ComponentModel;
 using System.Windows;
@@ -606,11 +606,11 @@ namespace DataImporterUI.ViewModels.Config
                     //If DI database already exists -> Display left menu
                     if (global::DICommon.DbAccess.DoesDatabaseExist(DIConfig.DIConfigInstance.DbConfig, false))
                     {
-                        (System.Windows.Application.Current.MainWindow as MainWindow).leftmenuViewModel.IsMenuVisible = Visibility.Visible;
+                        (System.Windows.Application.Current.MainWindow as DataImporterUI.MainWindow).leftmenuViewModel.IsMenuVisible = Visibility.Visible;
                     }
                     else   //Else -> update middle view page
                     {
-                        (System.Windows.Application.Current.MainWindow as MainWindow).leftmenuViewModel.DoUpdateConfigurationLayoutCommand("Views/Pages/Config/ParametersDatabase.xaml");
+                        (System.Windows.Application.Current.MainWindow as DataImporterUI.MainWindow).leftmenuViewModel.DoUpdateConfigurationLayoutCommand("Views/Pages/Config/ParametersDatabase.xaml");
                         // When no database exists, the middle view switches to the database page
                         // and the message tells the user to configure it.
                         message += "\n\n" + DICommon.Resources.Resource.DataImporter_ConfigureDatabase;

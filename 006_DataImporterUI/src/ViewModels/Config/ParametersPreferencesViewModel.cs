@@ -1,7 +1,7 @@
 using DICommon;
 using DICommon.Resources;
 using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using System;
 using System.ComponentModel;
 using System.Windows;

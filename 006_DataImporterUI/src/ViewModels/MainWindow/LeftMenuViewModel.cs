@@ -1,7 +1,7 @@
 using DataImporterUI.Helper;
 using DataImporterUI.Views.Pages;
 using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using System;
 using System.Diagnostics;
 using System.Windows;

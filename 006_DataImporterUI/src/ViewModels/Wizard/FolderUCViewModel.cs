@@ -2,7 +2,7 @@ using DataImporterDAO;
 using DICommon;
 using DICommon.Helper;
 using DICommon.Resources;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;

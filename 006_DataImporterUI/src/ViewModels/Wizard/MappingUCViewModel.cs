@@ -1,10 +1,10 @@
 using DataImporterDAO;
-using DataImporterDAO.DIEnum;
+using static DataImporterDAO.DIEnum;
 using DataImporterUI.Pages.Wizard;
 using DataImporterUI.Windows.AddFilingCategory;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Messaging;
-using OpenBeeApi.WSRestV2Response.DocumentTypes;
+using SyviRioApi.WSRestV2Response.DocumentTypes;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,5 +1,5 @@
 using DataImporterDAO;
-using DataImporterDAO.DIEnum;
+using static DataImporterDAO.DIEnum;
 
 namespace DataImporterUI.ViewModels.Wizard
 {

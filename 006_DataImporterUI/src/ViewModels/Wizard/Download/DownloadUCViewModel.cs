@@ -5,7 +5,7 @@ using DICommon;
 using DICommon.Helper;
 using DICommon.Resources;
 using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Messaging;
 using System;
 using System.Windows;
@@ -78,7 +78,7 @@ namespace DataImporterUI.ViewModels.Wizard.Download
             set
             {
                 isChecked = value;
-                OnPropertyChanged(nameof(isChecked));
+                OnPropertyChanged(nameof(IsChecked));
             }
         }
 

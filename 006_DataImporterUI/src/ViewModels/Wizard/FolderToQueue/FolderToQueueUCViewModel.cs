@@ -12,7 +12,7 @@ using DICommon.Resources;
 using DataImporterDAO;
 using DataImporterDAO.Utility;
 using DataImporterUI.Pages.Wizard;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using MessageBox = System.Windows.MessageBox;
 
 namespace DataImporterUI.ViewModels.Wizard.FolderToQueue

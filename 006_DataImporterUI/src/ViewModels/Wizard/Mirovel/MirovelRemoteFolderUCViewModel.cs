@@ -3,7 +3,7 @@ using DICommon.Helper;
 using DICommon.Resources;
 using DataImporterDAO;
 using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using System;
 using System.Security;
 using System.Windows;

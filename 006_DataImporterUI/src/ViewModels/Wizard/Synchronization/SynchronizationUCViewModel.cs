@@ -1,9 +1,8 @@
 using DataImporterDAO;
-using DataImporterUI.Pages.Connection;
 using DataImporterUI.Windows.ExploreDMS;
 using DICommon;
 using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Messaging;
 using System;
 using System.ComponentModel;
@@ -12,7 +11,6 @@ using System.Windows.Forms;
 using System.Windows.Input;
 using DICommon.Resources;
 using DICommon.Helper;
-using DICommon.Linq;
 using DataImporterDAO.Utility;
 
 namespace DataImporterUI.ViewModels.Wizard.Synchronization

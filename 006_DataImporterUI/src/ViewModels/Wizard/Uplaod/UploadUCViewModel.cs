@@ -2,7 +2,7 @@ using DataImporterDAO;
 using DICommon;
 using DataImporterUI.Windows.ExploreDMS;
 using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Messaging;
 using System;
 using System.ComponentModel;
@@ -11,7 +11,6 @@ using System.Windows.Forms;
 using System.Windows.Input;
 using DICommon.Resources;
 using DICommon.Helper;
-using DICommon.Linq;
 using DataImporterDAO.Utility;
 
 namespace DataImporterUI.ViewModels.Wizard.Uplaod

@@ -1,0 +1,48 @@
+using System;
+using System.Collections.Generic;
+using DataImporterDAO;
+using DICommon;
+using MySql.Data.MySqlClient;
+using Xunit;
+
+namespace DataImporterTests
+{
+    /// <summary>
+    /// The Windows service's polling: each pass starts the imports whose status is New, the
+    /// status the desktop client writes when the user starts an import.
+    /// </summary>
+    [Collection("db")]
+    public class ServiceTests
+    {
+        private readonly MySqlConnection connection;
+
+        public ServiceTests(DbFixture fixture)
+        {
+            connection = fixture.Connection;
+        }
+
+        [Fact]
+        public void Polling_PicksTheStartedImport_NotTheFinishedOne()
+        {
+            int started = NewImport(DIEnum.ImportStatus.ToStart);
+            int finished = NewImport(DIEnum.ImportStatus.Finished);
+
+            List<int> polled = DbAccess.GetImportByStatus((int)DIEnum.ImportStatus.New);
+
+            Assert.Contains(started, polled);
+            Assert.DoesNotContain(finished, polled);
+        }
+
+        private int NewImport(DIEnum.ImportStatus status)
+        {
+            var configuration = new Configuration { ConfigName = "Service " + Guid.NewGuid(), ConfigType = DIEnum.CONFIGTYPE_GENERIC, ByteArrayConfig = new byte[0] };
+            DbAccess.InsertConfiguration(configuration);
+            using (var command = new MySqlCommand("INSERT INTO import (Imp_Name, Imp_Status, Configuration_Config_Id) VALUES ('Service', @status, @configId); SELECT LAST_INSERT_ID()", connection))
+            {
+                command.Parameters.AddWithValue("@status", (int)status);
+                command.Parameters.AddWithValue("@configId", configuration.ConfigID);
+                return Convert.ToInt32(command.ExecuteScalar());
+            }
+        }
+    }
+}
