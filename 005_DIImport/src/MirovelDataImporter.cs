@@ -45,7 +45,7 @@ namespace DIImport
             {
                 try
                 {
-                    LogManager.Info(string.Format(@"Start documents import to Open Bee Portal (ID={0})", dashboardViewModel.ImportID), typeof(DataImporter));
+                    LogManager.Info(string.Format(@"Start documents import to Portal (ID={0})", dashboardViewModel.ImportID), typeof(DataImporter));
 
                     mirovelConfig = configuration.SerializedConfig as MirovelConfig;
 
@@ -104,7 +104,7 @@ namespace DIImport
                         // manage exceptions
                         catch (Exception ex)
                         {
-                            LogManager.Error(string.Format(@"Error importing documents to Open Bee Portal, wait {0} seconds before next try ", DIConfig.DIConfigInstance.NbSecSleepBetweenEachImportError), typeof(DataImporter), ex);
+                            LogManager.Error(string.Format(@"Error importing documents to Portal, wait {0} seconds before next try ", DIConfig.DIConfigInstance.NbSecSleepBetweenEachImportError), typeof(DataImporter), ex);
                             Thread.Sleep(DIConfig.DIConfigInstance.NbSecSleepBetweenEachImportError * 1000);
 
                             // on réouvre sa connexion si elle a été perdue
