@@ -88,15 +88,16 @@ namespace DataImporterDAO
         // value | names                                                  | written by / read by
         // ------+--------------------------------------------------------+------------------------------------------
         //   0   | Waiting                                                | service start-up reset; not an active import
-        //   1   | RUNNING = Processing = ExtractionInProgress = RESUMED  | service on start; client on resume and on
-        //       | = EXTRACTION_IN_PROGRESS = Executing = Exporting =     | reclassify; client shows "suspend" for it;
-        //       | Importing (StatusImport.Running)                       | set back to Waiting at service start-up
+        //   1   | RUNNING = Processing = ExtractionInProgress = RESUMED  | service on start; client on resume; client
+        //       | = Executing = Exporting = Importing                    | shows "suspend" for it; set back to Waiting
+        //       | (StatusImport.Running)                                 | at service start-up
         //   2   | Finished = REALLY_FINISHED = ImportSuccesful           | end of a successful import; not active;
         //       | (StatusImport.Success)                                 | ends the dashboard refresh
         //   3   | CriticalErrorImport = ExportInError = ImportInError    | import ended on an error; switches its
         //       | (StatusImport.Error)                                   | configuration off; set back to Waiting at
         //       |                                                        | service start-up
-        //   4   | ToStart = RunningImport = New                          | client start; the service polls New
+        //   4   | ToStart = RunningImport = New                          | client start and reclassify; the service
+        //       | = EXTRACTION_IN_PROGRESS                               | polls New
         //   5   | SUSPENDED = Paused                                     | client suspend; the service suspends
         //   6   | STOPPED = ToCancel = StoppedImport                     | client stop / configuration switched off;
         //       | (StatusImport.Stopped)                                 | the service stops the import
@@ -111,7 +112,6 @@ namespace DataImporterDAO
             Processing = RUNNING,
             ExtractionInProgress = RUNNING,
             RESUMED = RUNNING,
-            EXTRACTION_IN_PROGRESS = RUNNING,
             Executing = RUNNING,
             Exporting = RUNNING,
             Importing = RUNNING,
@@ -124,6 +124,7 @@ namespace DataImporterDAO
             ToStart = 4,
             RunningImport = ToStart,
             New = ToStart,
+            EXTRACTION_IN_PROGRESS = ToStart,
             SUSPENDED = 5,
             Paused = SUSPENDED,
             STOPPED = 6,

@@ -51,6 +51,11 @@ namespace DataImporterService
                             // RUNNING is written before the configuration is loaded, so the status
                             // shows running during the wait below.
                             DbAccess.UpdateImportStatus(importId, (int)ImportStatus.RUNNING);
+                            // The run flags of the previous run are cleared; a pass prepared by
+                            // "classify again" (SkipExtraction) has its extraction ended and its
+                            // import started, as the skipped extraction would leave them.
+                            dashboardVM.EndExtraction = dashboardVM.StartImport = dashboardVM.SkipExtraction;
+                            dashboardVM.EndImport = dashboardVM.ImportFinished = false;
                             dashboardVM.BtnStopImportEnable = true;
                             dashboardVM.LabelTimeVisibility = Visibility.Visible;
                             dashboardVM.BtnStartImportTooltip = Resources.Resource.DataImporterUI_ButtonSuspendTooltip;
@@ -252,8 +257,10 @@ namespace DataImporterService
                 dashboardVM.ExtractionState = new DIMessage(ReportAction.GENERAL, Resources.Resource.DataImporterUI_Status_InProgress, "Black");
 
                 // With SkipExtraction set, the method ends at once, after starting the timer and
-                // setting the state.
-                if (!dashboardVM.SkipExtraction)
+                // setting the state. It holds for this pass only.
+                bool skipExtraction = dashboardVM.SkipExtraction;
+                dashboardVM.SkipExtraction = false;
+                if (!skipExtraction)
                 {
                     if (DIEnum.CONFIGTYPE_MIROVEL == configuration.ConfigType)
                     {

@@ -2684,7 +2684,7 @@ namespace DICommon
                                 ImportStartDate = reader.IsDBNull(reader.GetOrdinal("Imp_StartDate")) ? (DateTime?)(null) : (DateTime)reader["Imp_StartDate"],
                                 ImportEndDate = reader.IsDBNull(reader.GetOrdinal("Imp_EndDate")) ? (DateTime?)(null) : (DateTime)reader["Imp_EndDate"],
                                 ImportStatus = reader.IsDBNull(reader.GetOrdinal("Imp_Status")) ? -1 : (int)reader["Imp_Status"],
-                                ImportName = (string)(reader["Imp_Name"]),
+                                ImportName = reader["Imp_Name"].ToString(),
                                 ImportNameFromTemplate = Resource.DataImporter_Dashboard_ImportNameFromTemplate,
                                 ImportNameToTemplate = Resource.DataImporter_Dashboard_ImportNameToTemplate
                             };

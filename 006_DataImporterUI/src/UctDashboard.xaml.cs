@@ -282,6 +282,10 @@ namespace DataImporterUI
                         {
                             AddImportFcAndMetadatasForSynchronization(newImport.ImportID);
                         }
+                        if (configuration.ConfigType == DIEnum.CONFIGTYPE_UPLOAD || configuration.ConfigType == DIEnum.CONFIGTYPE_DOWNLOAD)
+                        {
+                            ViewModels.Wizard.MainScreenViewModel.AddImportFcAndMetadatas(configuration.ConfigType, newImport.ImportID, null);
+                        }
 
                         // An import that ended in cancel error is replaced by the new one instead
                         // of kept.

@@ -79,6 +79,10 @@ namespace DataImporterTests
 
             DbAccess.UpdateImportDatesAndStatus(importId, "2024-03-05 14:07:09", "2024-03-05 15:00:00", (int)DIEnum.ImportStatus.Finished);
             Assert.DoesNotContain(DbAccess.GetActifImports(true), t => t.Item1 == importId);
+
+            // "Classify again" prepares a pass of a finished import for the service.
+            DbAccess.UpdateImportStatus(importId, (int)DIEnum.ImportStatus.EXTRACTION_IN_PROGRESS);
+            Assert.Contains(importId, DbAccess.GetImportByStatus((int)DIEnum.ImportStatus.New));
         }
 
         [Fact]

@@ -87,12 +87,14 @@ namespace DICommon.Helper
         #region Imports
 
         /// <summary>
-        /// Inserts a new import, without name or dates, for the configuration.
+        /// Inserts a new import, without name or dates, for the configuration, and saves its empty
+        /// dashboard, which the service and the client read.
         /// </summary>
         public static Import AddImport(Configuration configuration)
         {
             Import import = new Import { Configuration = configuration };
             DbAccess.InsertImport(import, MySqlConnectionInstance);
+            DIUtility.UpdateSerializedImport(import.ImportID, new DashboardViewModel { ImportID = import.ImportID });
             return import;
         }
 
@@ -169,7 +171,8 @@ namespace DICommon.Helper
         /// Puts the dashboard back in its idle state once an import ends, is stopped or fails to
         /// start: timer stopped, start and new-import buttons enabled, stop disabled. Unless
         /// keepImportStatus is set, the import gets its end date and the status Finished, or
-        /// CancelImportError when it was stopped. The dashboard is then saved for the client to read.
+        /// CancelImportError when it was stopped. The dashboard is then saved for the client to read,
+        /// with StopImport cleared so that it reads back with the new-import button enabled.
         /// </summary>
         public static void ResetUI(DashboardViewModel dashboardViewModel, bool keepImportStatus)
         {
@@ -193,6 +196,7 @@ namespace DICommon.Helper
                     int status = dashboardViewModel.StopImport ? (int)DIEnum.ImportStatus.CancelImportError : (int)DIEnum.ImportStatus.Finished;
                     DbAccess.UpdateImportDatesAndStatus(dashboardViewModel.ImportID, null, DateTime.Now.ToString(DIConst.DateFormat), status);
                 }
+                dashboardViewModel.StopImport = false;
                 DIUtility.UpdateSerializedImport(dashboardViewModel.ImportID, dashboardViewModel);
             }
         }

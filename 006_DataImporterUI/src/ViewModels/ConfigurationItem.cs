@@ -42,8 +42,8 @@ namespace DataImporterUI.ViewModels
             ConfigurationName = configurationName;
             ConfigurationType = configurationType;
 
-            // habilitar el boton de off si el estado del import asociado a la configuracion no es ni cancelado ni en error critico
-            IsConfigurationActive = (importStatus != (int)DIEnum.ImportStatus.CanceledImport && importStatus != (int)DIEnum.ImportStatus.CriticalErrorImport) ? true : false;
+            // habilitar el boton de off si el estado del import asociado a la configuracion no es ni cancelado, ni detenido, ni en error critico
+            IsConfigurationActive = (importStatus != (int)DIEnum.ImportStatus.CanceledImport && importStatus != (int)DIEnum.ImportStatus.StoppedImport && importStatus != (int)DIEnum.ImportStatus.CriticalErrorImport) ? true : false;
             IsButtonDeleteEnabled = true;
             IsButtonEditEnabled = true;
             // A configuration type not listed here leaves ConfigurationTypeName null, so the list
