@@ -238,6 +238,20 @@ namespace DICommon
         }
 
         /// <summary>
+        /// The share login of an upload folder (upload, and the upload half of a synchronization),
+        /// whose password is stored encrypted, with the password decrypted for the network login.
+        /// </summary>
+        public static RemoteFolderParams GetUploadRemoteFolderParams(SharedFolderConfig sharedFolder)
+        {
+            RemoteFolderParams settings = sharedFolder.RemoteFolderSettings;
+            if (!sharedFolder.UseRemoteFolder)
+            {
+                return settings;
+            }
+            return new RemoteFolderParams { Login = settings.Login, Domain = settings.Domain, Password = DataImporterDAO.Utility.Encryption.Decrypt(settings.Password, "<encryption-key>") };
+        }
+
+        /// <summary>
         /// MD5 of the bytes, in lower-case hexadecimal.
         /// </summary>
         public static string GetMd5HashFromByte(byte[] bytes)

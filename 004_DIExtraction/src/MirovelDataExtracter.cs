@@ -58,11 +58,13 @@ namespace DIExtraction
             {
                 currentDashboardViewModel.SuspendOrStopTreatement();
 
-                // Source filing categories (the RIS document types of the mapping), by upper-cased type.
+                // Source filing categories (the RIS document types of the mapping), by upper-cased
+                // type; a mapping loaded again (restart) adds its categories anew: the last one counts.
                 List<MappingFilingCategory> mappingFilingCategories = DbAccess.GetMappingFilingCategory(currentDashboardViewModel.ImportID, MysqlConnection);
                 Dictionary<string, int> sourceFilingCategories = DbAccess.GetFilingCategories(currentDashboardViewModel.ImportID, MysqlConnection)
                     .Where(x => mappingFilingCategories.Any(m => m.IdSource == x.Id))
-                    .ToDictionary(x => x.IdDMS, x => x.Id);
+                    .GroupBy(x => x.IdDMS.ToUpper())
+                    .ToDictionary(g => g.Key, g => g.Max(x => x.Id));
 
                 mirovelConnection = GetMirovelConnection(currentMirovelConfig.DbConfig);
                 DbAccess.OpenConnection(mirovelConnection);

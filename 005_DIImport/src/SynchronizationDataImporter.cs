@@ -1,4 +1,5 @@
 using DataImporterDAO;
+using DataImporterDAO.Utility;
 using static DataImporterDAO.DIEnum;
 using DICommon;
 using DICommon.Resources;
@@ -33,7 +34,14 @@ namespace DIImport
 
             // Both importers get the folders of the synchronization, as SynchronizationDataExtracter
             // gives them to its two extracters. Only the download import shows the start message;
-            // the end message and status come once the upload import is done.
+            // the end message and status come once the upload import is done. The share password
+            // is stored as an upload folder's; the download importer gets it encrypted as a
+            // download folder's, which is how it decrypts it.
+            RemoteFolderParams remoteFolder = DIUtility.GetUploadRemoteFolderParams(syncConfig.SharedFolder);
+            if (syncConfig.SharedFolder.UseRemoteFolder)
+            {
+                remoteFolder = new RemoteFolderParams { Login = remoteFolder.Login, Domain = remoteFolder.Domain, Password = Convert.ToBase64String(Encryption.Encrypt(remoteFolder.Password, "ENCRYPTION_KEY_PLACEHOLDER")) };
+            }
             var downloadImporter = new DownloadDataImporter(new Configuration
             {
                 ConfigID = configuration.ConfigID,
@@ -43,7 +51,7 @@ namespace DIImport
                 {
                     IdPortalFolder = syncConfig.IdPortalFolder,
                     PortalFolder = syncConfig.PortalFolder,
-                    SharedFolder = syncConfig.SharedFolder
+                    SharedFolder = new SharedFolderConfig { Value = syncConfig.SharedFolder.Value, UseRemoteFolder = syncConfig.SharedFolder.UseRemoteFolder, RemoteFolderSettings = remoteFolder }
                 }
             }, true, false);
 

@@ -173,7 +173,7 @@ namespace DIImport
           
             FileInfo fileInfo=new FileInfo(filename);
             bool useRemoteFolder = uploadConfig.SharedFolder.UseRemoteFolder;
-            var remoteFolderParams = uploadConfig.SharedFolder.RemoteFolderSettings;
+            var remoteFolderParams = DIUtility.GetUploadRemoteFolderParams(uploadConfig.SharedFolder);
             string documentPathWithoutPrefix = Utility.RemovePathPrefix(document.Path);
 
             // The portal path is the configured portal folder plus the part of the document path

@@ -232,7 +232,7 @@ namespace DIExtraction.Upload
                         // The MD5 checksum is stored in Description. It is compared against
                         // Checksum on later passes to tell whether the file changed.
                         if (documentToExtract != null)
-                            documentToExtract.Description = DIUtility.CalculateChecksumMd5(currentUploadConfig.SharedFolder.UseRemoteFolder, filePath, currentUploadConfig.SharedFolder.RemoteFolderSettings);
+                            documentToExtract.Description = DIUtility.CalculateChecksumMd5(currentUploadConfig.SharedFolder.UseRemoteFolder, filePath, DIUtility.GetUploadRemoteFolderParams(currentUploadConfig.SharedFolder));
                         bool fileExistsInBdd = portalDocument != null;
                         // With no database row, there is no parent to link a version to, so the
                         // document is inserted as a standalone.
@@ -323,7 +323,7 @@ namespace DIExtraction.Upload
                 }
                 else if (uploadDocument.ImportStatus != null && Utility.IsFileValid(filePath) && DIConfig.DIConfigInstance.CompareContentFileLocalToPortal)
                 {
-                    string checksum = DIUtility.CalculateChecksumMd5(currentUploadConfig.SharedFolder.UseRemoteFolder, filePath, currentUploadConfig.SharedFolder.RemoteFolderSettings);
+                    string checksum = DIUtility.CalculateChecksumMd5(currentUploadConfig.SharedFolder.UseRemoteFolder, filePath, DIUtility.GetUploadRemoteFolderParams(currentUploadConfig.SharedFolder));
                     if (uploadDocument.Checksum != checksum)
                     {
                         LogManager.Info(string.Format("File modified {0} (id={1})", filePath, uploadDocument.Id), typeof(UploadDataExtracter));

@@ -978,8 +978,8 @@ namespace DataImporterUI.ViewModels.Wizard
 
         /// <summary>
         /// The API key is encrypted as DMSHelper.AddDocumentToQueue reads it (through
-        /// PortalConfig.GetPortalConfigByApiKey) and the share password as
-        /// FolderToQueueUCViewModel.LoadConfig reads it.
+        /// PortalConfig.GetPortalConfigByApiKey) and the share password as DataExtracter and
+        /// FolderToQueueUCViewModel.LoadConfig read it.
         /// </summary>
         private FolderToQueueConfig BuildFolderToQueueConfig()
         {
@@ -998,7 +998,7 @@ namespace DataImporterUI.ViewModels.Wizard
                         {
                             Domain = folder.NetworkConfigDomain,
                             Login = folder.NetworkConfigUsername,
-                            Password = Convert.ToBase64String(Encryption.Encrypt(folder.NetworkConfigPassword, "ENCRYPTION_KEY_PLACEHOLDER"))
+                            Password = Convert.ToBase64String(Encryption.Encrypt(folder.NetworkConfigPassword, "<encryption-key>"))
                         }
                     }
                 });

@@ -643,7 +643,7 @@ namespace DataImporterUI.ViewModels.Wizard.FolderToQueue
                     ConnectToNetworkFolder = configurationFolder.SharedFolder.UseRemoteFolder,
                     NetworkConfigDomain = configurationFolder.SharedFolder.RemoteFolderSettings.Domain,
                     NetworkConfigUsername = configurationFolder.SharedFolder.RemoteFolderSettings.Login,
-                    NetworkConfigPassword = Encryption.Decrypt(configurationFolder.SharedFolder.RemoteFolderSettings.Password, "ENCRYPTION_KEY_PLACEHOLDER")
+                    NetworkConfigPassword = Encryption.Decrypt(configurationFolder.SharedFolder.RemoteFolderSettings.Password, "<encryption-key>")
                 });
             }
 
