@@ -148,7 +148,7 @@ namespace DICommon
 
         /// <summary>
         /// Gets or sets the name of the UI culture.
-        /// (en-US, fr-FR...)
+        /// (en-GB, fr-FR...)
         /// </summary>
         /// <value>
         /// The name of the UI culture.

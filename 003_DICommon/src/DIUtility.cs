@@ -55,7 +55,7 @@ namespace DICommon
         }
 
         /// <summary>
-        /// Sets the language of the texts from DIConfig.UICulture (en-US, fr-FR...); nothing
+        /// Sets the language of the texts from DIConfig.UICulture (en-GB, fr-FR...); nothing
         /// changes when it is not set.
         /// </summary>
         public static void SetLanguage()

@@ -3100,7 +3100,7 @@ namespace DICommon
                 list.Add(idDMSSourceLike);
             }
 
-            if (filterObject.IdIntern != null)
+            if (!string.IsNullOrWhiteSpace(filterObject.IdIntern))
             {
                 list.Add(idInternEquals);
             }

@@ -96,7 +96,8 @@ namespace DICommon
     }
 
     /// <summary>
-    /// The exported columns of a history row, without the screen-only members.
+    /// The exported columns of a history row: those the export reads (the history without its
+    /// additional fields), without the screen-only members.
     /// </summary>
     public class DocumentHistoryLight
     {
@@ -108,10 +109,6 @@ namespace DICommon
             ImportDate = documentHistory.ImportDate;
             IdPortal = documentHistory.IdPortal;
             ImportStatus = documentHistory.ImportStatus;
-            VersionNumber = documentHistory.VersionNumber;
-            NbVersions = documentHistory.NbVersions;
-            DocumentMetadata = documentHistory.DocumentMetadata;
-            DocumentErrors = documentHistory.DocumentErrors;
         }
 
         public int Id { get; set; }
@@ -125,13 +122,5 @@ namespace DICommon
         public string IdPortal { get; set; }
 
         public string ImportStatus { get; set; }
-
-        public int VersionNumber { get; set; }
-
-        public int NbVersions { get; set; }
-
-        public string DocumentMetadata { get; set; }
-
-        public string DocumentErrors { get; set; }
     }
 }

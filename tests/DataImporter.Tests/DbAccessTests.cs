@@ -153,6 +153,16 @@ namespace DataImporterTests
         }
 
         [Fact]
+        public void HistoryFilter_ClearedIdBox_IsNoCriterion()
+        {
+            int importId = NewImport(NewConfiguration(DIEnum.ConnectorType.Generic, new byte[0]).ConfigID);
+            NewDocument(importId, null, null, null);
+
+            var filter = new FilterObject { IdParent = "0", Status = "0", IdIntern = "" };
+            Assert.Equal(1, DbAccess.GetNumberOfPages(1, importId, filter, connection));
+        }
+
+        [Fact]
         public void DeleteImport_RemovesItsRows_RemoveConfiguration_TheRest()
         {
             Configuration configuration = NewConfiguration(DIEnum.ConnectorType.Generic, new byte[0]);

@@ -360,9 +360,9 @@ namespace DataImporterUI.ViewModels.Config
                 // Check max version number value 
                 if (!string.IsNullOrEmpty(MaxVersionsNumber))
                 {
-                    // Values of 0 and above pass. This means -1 can only reach the configuration
-                    // through an empty field.
-                    if (!int.TryParse(MaxVersionsNumber, out nbVersionValue) || nbVersionValue < 0)
+                    // Values of 1 and above pass (DIConfig refuses 0 when it loads). This means -1
+                    // can only reach the configuration through an empty field.
+                    if (!int.TryParse(MaxVersionsNumber, out nbVersionValue) || nbVersionValue < 1)
                     {
                         this.NbMaxVersionsErrorMessageVisibility = Visibility.Visible;
                         isOK = false;

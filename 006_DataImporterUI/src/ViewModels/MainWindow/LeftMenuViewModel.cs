@@ -230,14 +230,14 @@ namespace DataImporterUI.ViewModels.MainWindow
         }
 
         /// <summary>
-        /// Shown only when the configured product name equals this exact string. The value is
+        /// Shown only when the configured product name is DIConst.ProductNameOpenBee. The value is
         /// computed on each read and never raises a change notification.
         /// </summary>
         public Visibility MenuSupportVisibility
         {
             get
             {
-                if (DICommon.DIConfig.DIConfigInstance.ProductName == "Open Bee™ Data Importer")
+                if (DICommon.DIConfig.DIConfigInstance.ProductName == DICommon.DIConst.ProductNameOpenBee)
                 {
                     return Visibility.Visible;
                 }
@@ -249,7 +249,7 @@ namespace DataImporterUI.ViewModels.MainWindow
         {
             get
             {
-                if (DICommon.DIConfig.DIConfigInstance.ProductName == "Open Bee™ Data Importer")
+                if (DICommon.DIConfig.DIConfigInstance.ProductName == DICommon.DIConst.ProductNameOpenBee)
                 {
                     return Visibility.Visible;
                 }
