@@ -239,7 +239,8 @@ namespace DICommon
 
         /// <summary>
         /// The share login of an upload folder (upload, and the upload half of a synchronization),
-        /// whose password is stored encrypted, with the password decrypted for the network login.
+        /// whose password is stored encrypted, with the password decrypted for the network login
+        /// (a new copy; the folder's own settings are left as they are).
         /// </summary>
         public static RemoteFolderParams GetUploadRemoteFolderParams(SharedFolderConfig sharedFolder)
         {

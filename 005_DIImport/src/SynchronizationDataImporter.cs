@@ -40,7 +40,7 @@ namespace DIImport
             RemoteFolderParams remoteFolder = DIUtility.GetUploadRemoteFolderParams(syncConfig.SharedFolder);
             if (syncConfig.SharedFolder.UseRemoteFolder)
             {
-                remoteFolder = new RemoteFolderParams { Login = remoteFolder.Login, Domain = remoteFolder.Domain, Password = Convert.ToBase64String(Encryption.Encrypt(remoteFolder.Password, "ENCRYPTION_KEY_PLACEHOLDER")) };
+                remoteFolder.Password = Convert.ToBase64String(Encryption.Encrypt(remoteFolder.Password, "ENCRYPTION_KEY_PLACEHOLDER"));
             }
             var downloadImporter = new DownloadDataImporter(new Configuration
             {
