@@ -16,9 +16,8 @@ namespace DataImporterDAO
         {
             get
             {
-                // With a default name each read overwrites the stored name. The start part
-                // replaces it and the end part is appended to whatever is stored at that point, so
-                // with no start date the end is appended to the previous stored name.
+                // With a default name the start part replaces the stored name, and the end part
+                // is appended to the returned name only, so repeated reads give the same name.
                 if (IsDefaultImportName)
                 {
                     if (ImportStartDate.HasValue)
@@ -28,7 +27,7 @@ namespace DataImporterDAO
                     // from template of "Import " this gives "Import <start date> <start time> -
                     // <end date> <end time>", formatted in the current culture.
                     if (ImportEndDate.HasValue)
-                        importName = $"{importName}{(string.IsNullOrWhiteSpace(ImportNameToTemplate) ? " - " : ImportNameToTemplate)}{ImportEndDate?.ToShortDateString()} {ImportEndDate?.ToLongTimeString()}";
+                        return $"{importName}{(string.IsNullOrWhiteSpace(ImportNameToTemplate) ? " - " : ImportNameToTemplate)}{ImportEndDate?.ToShortDateString()} {ImportEndDate?.ToLongTimeString()}";
                 }
 
                 return importName;

@@ -120,7 +120,7 @@ namespace DataImporterDAO
                             query = query.Insert(indexof, "[");
 
                             //final = /Change/Accounts/Account[Id/text()='BANK1']
-                            query = query + "/text()='" + Text + "']";
+                            query = query + "/text()=" + (Text.Contains("'") ? "\"" + Text + "\"" : "'" + Text + "'") + "]";
                         }
                     }
                     catch 

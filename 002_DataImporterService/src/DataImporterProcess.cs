@@ -147,6 +147,11 @@ namespace DataImporterService
                                 // launched.
                                 isStart = false;
                             }
+                            else
+                            {
+                                // No configuration after every lookup: the start fails.
+                                throw new Exception($"No configuration for import with ID: {importId}");
+                            }
                         }
                         catch (Exception ex)
                         {
@@ -297,6 +302,13 @@ namespace DataImporterService
                         }
                     }
 
+                    // Logged before ExtractDocuments runs, and never for synchronization
+                    // extraction (its extracter logs its own start).
+                    if (!(dataExtracter is SynchronizationDataExtracter))
+                    {
+                        dashboardVM.AddDIMessage(new DIMessage(ReportAction.LOG, Resources.Resource.DataImporterUI_Message_StartExtraction, "Black"));
+                    }
+
                     int nbAttempts = 60;
                     // The loop repeats while extractionIsFinished is true. A call to
                     // ExtractDocuments that returns without throwing clears it.
@@ -331,13 +343,6 @@ namespace DataImporterService
                             }
                         }
                     } while (extractionIsFinished);
-                                       
-                    // Logged only after ExtractDocuments returns, and never for synchronization
-                    // extraction.
-                    if (!(dataExtracter is SynchronizationDataExtracter))
-                    {
-                        dashboardVM.AddDIMessage(new DIMessage(ReportAction.LOG, Resources.Resource.DataImporterUI_Message_StartExtraction, "Black"));
-                    }
                 }
             }
             catch (OperationCanceledException ocex)

@@ -63,6 +63,8 @@ namespace DataImporterService
             catch (Exception ex)
             {
                 LogManager.Error("[Service] Error starting service", typeof(DataImporterService), ex);
+                // The start fails, so the service is not reported running without its worker.
+                throw;
             }
         }
 
@@ -103,7 +105,7 @@ namespace DataImporterService
                 {
                     try
                     {                        
-                        System.ServiceProcess.ServiceController ctl = new ServiceController("OBDataImporterService");
+                        using (System.ServiceProcess.ServiceController ctl = new ServiceController("OBDataImporterService"))
                         
                         // With no server configured, nothing is reset and no retry happens.
                         if (!String.IsNullOrEmpty(DIConfig.DIConfigInstance.DbConfig.ServerName))
@@ -156,10 +158,14 @@ namespace DataImporterService
                     {
                         // Reset comes after the pass and before the one-shot timer restarts, so
                         // the next Set always lands after this Reset. Passes never overlap, and
-                        // the next one starts about a second after this one ends.
+                        // the next one starts about a second after this one ends. Once stopping,
+                        // the loop ends instead: OnStop may have disposed the timer.
                         Process();
                         _processEvent.Reset();
-                        _startTimer.Start();
+                        if (stopping)
+                            _shutdownEvent.Set();
+                        else
+                            _startTimer.Start();
                     }
                 }
             }
@@ -194,9 +200,10 @@ namespace DataImporterService
             catch (Exception ex)
             {
                 LogManager.Error("[Service] Error in Process thread", typeof(DataImporterService), ex);
-                // A failed pass also ends Execute's loop, so polling stops until the service
-                // restarts.
-                _shutdownEvent.Set();
+                // A failed pass ends Execute's loop only when the service is stopping; otherwise
+                // the next pass polls again.
+                if (stopping)
+                    _shutdownEvent.Set();
             }
         }
 
@@ -208,12 +215,12 @@ namespace DataImporterService
                 // Only the first tick comes after one second; every later tick is a day apart.
                 deleteProcessedDocsTimer.Interval = (TimeSpan.FromHours(24).TotalMilliseconds);
                 // nextDeleteDate starts at MinValue, so the first tick always deletes. A deletion
-                // at 08:00 blocks any other run until 08:00 the next day.
+                // blocks any other run until midnight, so the next daily tick deletes again.
                 if (DateTime.Now < nextDeleteDate)
                 {
                     return;
                 }
-                nextDeleteDate = DateTime.Now.AddDays(1);
+                nextDeleteDate = DateTime.Today.AddDays(1);
                 DIUtility.DeleteProcessedDocuments();
             }
             catch (Exception ex)

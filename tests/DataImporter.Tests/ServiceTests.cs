@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
+using System.ServiceProcess;
 using DataImporterDAO;
 using DICommon;
 using MySql.Data.MySqlClient;
@@ -31,6 +33,23 @@ namespace DataImporterTests
 
             Assert.Contains(started, polled);
             Assert.DoesNotContain(finished, polled);
+        }
+
+        [Fact]
+        public void Start_WhenTheSettingsCannotBeApplied_Fails()
+        {
+            string culture = DIConfig.DIConfigInstance.UICulture;
+            DIConfig.DIConfigInstance.UICulture = "not a culture";
+            try
+            {
+                MethodInfo onStart = typeof(ServiceBase).GetMethod("OnStart", BindingFlags.NonPublic | BindingFlags.Instance);
+                var service = new DataImporterService.DataImporterService();
+                Assert.ThrowsAny<Exception>(() => onStart.Invoke(service, new object[] { new string[0] }));
+            }
+            finally
+            {
+                DIConfig.DIConfigInstance.UICulture = culture;
+            }
         }
 
         private int NewImport(DIEnum.ImportStatus status)
