@@ -258,27 +258,25 @@ namespace DICommon.DMS
                 using (FileStream fileStream = new FileStream(sourcePath, FileMode.Open, FileAccess.Read, FileShare.Read))
                 {
                     // Rounds up, so a partial last chunk still counts: with a 5 MB chunk size, a
-                    // 12 MB file gives 12/5 = 2.4, so 3 chunks. The float division can lose
-                    // precision on very large files.
-                    int chunksNumber = (int)Math.Ceiling(fileStream.Length / Convert.ToSingle(maxsize));
+                    // 12 MB file gives 12/5 = 2.4, so 3 chunks. The division is done in double,
+                    // so a last chunk of a few bytes still counts on large files.
+                    int chunksNumber = (int)Math.Ceiling(fileStream.Length / Convert.ToDouble(maxsize));
                     if (string.IsNullOrEmpty(fileToUpload.UploadId))
                     {
                         fileToUpload.ChunkIndex = 1;
                     }
                     else
                     {
-                        // When an UploadId already exists, the upload is being resumed. If
-                        // ChunkIndex is already at or past the chunk count, nothing is left to
-                        // send, so the method returns with no error.
-                        if (fileToUpload.ChunkIndex >= chunksNumber)
+                        // When an UploadId already exists, the upload is being resumed. ChunkIndex
+                        // holds the 1-based number of the next chunk to send; if it is past the
+                        // chunk count, nothing is left to send, so the method returns with no error.
+                        if (fileToUpload.ChunkIndex > chunksNumber)
                             return;
 
-                        // Seeks back to the byte offset of chunk number ChunkIndex, then moves the
-                        // counter to the next chunk number for the log. For example, ChunkIndex 2
-                        // with 5 MB chunks starts reading at 10 MB. The multiplication is done in
-                        // int, so ChunkIndex * maxsize must stay within int range.
-                        fileStream.Position = fileToUpload.ChunkIndex * maxsize;
-                        fileToUpload.ChunkIndex ++;
+                        // Seeks back to the byte offset of chunk number ChunkIndex. For example,
+                        // ChunkIndex 2 with 5 MB chunks starts reading at 5 MB. The multiplication
+                        // is done in long, so files over 2 GB resume at the right offset.
+                        fileStream.Position = (fileToUpload.ChunkIndex - 1L) * maxsize;
                         
                     }
                     
