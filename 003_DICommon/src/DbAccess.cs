@@ -1684,7 +1684,7 @@ namespace DICommon
                             {
                                 Id = int.Parse(Convert.ToString(reader["Doc_Id"])),
                                 IdSource = Convert.ToString(reader["Doc_IdSource"]),
-                                IdFilingCategory = Convert.ToString(reader["Doc_IdPortal"]),
+                                IdPortal = Convert.ToString(reader["Doc_IdPortal"]),
                                 ModificationDate = Convert.ToString(reader["Doc_ModificationDate"]),
                                 ImportStatus = reader.IsDBNull(reader.GetOrdinal("Doc_ImportStatusId")) ? (int?)(null) : int.Parse(Convert.ToString(reader["Doc_ImportStatusId"]))
                             };

@@ -108,6 +108,20 @@ namespace DataImporterTests
         }
 
         [Fact]
+        public void DocumentBySourceId_HasItsPortalIdAndNewModificationDate()
+        {
+            int importId = NewImport(NewConfiguration(DIEnum.ConnectorType.Mirovel, new byte[0]).ConfigID);
+            Document document = NewDocument(importId, null, null, null);
+            DbAccess.UpdateDocument(document.Id, (int)DIEnum.ImportStatus.Success, importId, connection, 5678, "checksum");
+
+            DbAccess.UpdateModificationDateOfDocument(document.Id, "2024-04-01 10:00:00", connection);
+
+            Document found = DbAccess.GetDocumentbyIdSource(document.IdSource, importId, connection);
+            Assert.Equal("5678", found.IdPortal);
+            Assert.Equal(new DateTime(2024, 4, 1, 10, 0, 0), DateTime.Parse(found.ModificationDate));
+        }
+
+        [Fact]
         public void MappingInserts_ReadBackForTheImport()
         {
             int importId = NewImport(NewConfiguration(DIEnum.ConnectorType.Generic, new byte[0]).ConfigID);
