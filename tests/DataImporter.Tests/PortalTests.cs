@@ -97,6 +97,16 @@ namespace DataImporterTests
         }
 
         [Fact]
+        public void ValidateApiKey_WithoutKey_SaysTheKeyIsEmpty()
+        {
+            var diConfig = new DIConfig { PortalConfig = NewPortal() };
+
+            Exception empty = Assert.Throws<Exception>(() => DMSHelper.ValidateApiKey(diConfig));
+
+            Assert.Equal(Resource.DataImporter_EmptyApiKey, empty.Message);
+        }
+
+        [Fact]
         public void AddDocumentType_WithFields_IsListedWhenItsRuleIsActive()
         {
             DIConfig diConfig = WithApiKey(NewPortal());

@@ -66,7 +66,8 @@ namespace DICommon.DMS
             catch (Exception ex)
             {
                 LogManager.Error("Error GetApiKey", typeof(DMSHelper), ex);
-                throw new Exception(GetExceptionMessage(ex, Exception));
+                // A plain Exception already carries its message for the user (the checks above).
+                throw new Exception(ex.GetType() == typeof(Exception) ? ex.Message : GetExceptionMessage(ex, Exception));
             }
             finally
             {
@@ -123,7 +124,8 @@ namespace DICommon.DMS
             catch (Exception ex)
             {
                 LogManager.Error("Error ValidateApiKey", typeof(DMSHelper), ex);
-                throw new Exception(GetExceptionMessage(ex, Exception));
+                // A plain Exception already carries its message for the user (the checks above).
+                throw new Exception(ex.GetType() == typeof(Exception) ? ex.Message : GetExceptionMessage(ex, Exception));
             }
             finally
             {
