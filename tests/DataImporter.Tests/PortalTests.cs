@@ -198,6 +198,17 @@ namespace DataImporterTests
         }
 
         [Fact]
+        public void UpdateDocumentMetadata_SamePortalIdTwice_KeepsTheFirstValue()
+        {
+            DIConfig diConfig = WithApiKey(NewPortal());
+            int id = DMSHelper.AddDocumentToFolder(diConfig, NewFile("m.txt", "m"), "m.txt", "1", new Document(), false, null);
+
+            DMSHelper.UpdateDocumentMetadata(diConfig, id.ToString(), new List<DocumentMetadata> { new DocumentMetadata { MetaIdPortal = "7", MetaValue = "x" }, new DocumentMetadata { MetaIdPortal = "7", MetaValue = "y" } });
+
+            Assert.Equal("x", DMSHelper.GetMetadataList(id.ToString(), diConfig, out _).Single(m => m.idMetadata == "7").value);
+        }
+
+        [Fact]
         public void NewVersionMetadataCommentAndQueue_ChangeTheStoredDocument()
         {
             PortalConfig portal = NewPortal();

@@ -541,7 +541,10 @@ namespace DICommon.DMS
             SyviRioApi.Common.Serialisation.Document2 tmpDocument = new SyviRioApi.Common.Serialisation.Document2
             {
                 idDocument = idDocument,
-                metadatas = metadatas.ToDictionary(x => x.MetaIdPortal, x => x.MetaValue)
+                // Grouped by portal id as in AddDocument, so a duplicate id does not make
+                // ToDictionary throw; the first non-empty value wins.
+                metadatas = metadatas.GroupBy(p => p.MetaIdPortal, StringComparer.OrdinalIgnoreCase)
+                    .ToDictionary(g => g.Key, g => g.FirstOrDefault(docMetadata => !string.IsNullOrEmpty(docMetadata.MetaValue))?.MetaValue, StringComparer.OrdinalIgnoreCase)
             };
             try
             {
