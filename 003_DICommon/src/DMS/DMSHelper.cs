@@ -855,8 +855,8 @@ namespace DICommon.DMS
                 string nextPageLink = string.Empty;
                 response = SyviRioApi.WSRestV2Facade.FolderFilesGet(new SyviRioApi.WSSyncToolsRequest.Folders.ObRequestFolderFilesGET(obWsRequest, folderId, date, recursive, page, itemsPerPage), ouputFilePath, out nextPageLink);
 
-                // The page count is read from the "page=" parameter of the next-page link. Without
-                // one, 1 is returned. The caller treats this number as the total page count.
+                // The next page number is read from the "page=" parameter of the next-page link.
+                // Without one (last page), 1 is returned.
                 var links = nextPageLink.Split('&').ToList();
                 var pair = links.Where(l => l.StartsWith("page=")).FirstOrDefault();
                 if (pair != null)
@@ -1025,8 +1025,9 @@ namespace DICommon.DMS
 
             string output = GetCSVFileName(folderId, 1, dashboardViwModel.ImportID);
             LogManager.Info($"Start generating csv files from SyviRio Portal from {lastExtractionDate}", typeof(DMSHelper), null);
-            // Page 1 is fetched first to learn the page count. Pages 2 through that count are then
-            // fetched in order, 5000 items per page. Each page goes to its own CSV file.
+            // Page 1 is fetched first; each page's next-page link raises the page count, so pages
+            // are fetched in order, 5000 items per page, until one has no next page. Each page
+            // goes to its own CSV file.
             int totalPageCount = DMSHelper.GetDmsDataForFolder(DIConfig.DIConfigInstance, folderId, "True", output, lastExtractionDate, "1", "5000");
             if (totalPageCount > 1)
             {
@@ -1041,7 +1042,7 @@ namespace DICommon.DMS
 
                 LogManager.Info($"Generate csv file {i}/{totalPageCount} from SyviRio Portal", typeof(DMSHelper), null);
                 output = GetCSVFileName(folderId, i, dashboardViwModel.ImportID);
-                DMSHelper.GetDmsDataForFolder(DIConfig.DIConfigInstance, folderId, "True", output, lastExtractionDate, i.ToString(), "5000");
+                totalPageCount = Math.Max(totalPageCount, DMSHelper.GetDmsDataForFolder(DIConfig.DIConfigInstance, folderId, "True", output, lastExtractionDate, i.ToString(), "5000"));
                 portalDocuments.AddRange(DIUtility.ImportDmsData(output, dashboardViwModel));
 
             }
