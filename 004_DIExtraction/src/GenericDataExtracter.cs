@@ -59,7 +59,7 @@ namespace DIExtraction
 
             if (string.IsNullOrWhiteSpace(documentToExtract))
             {
-                LogManager.Error(string.Format($"Cannot find document for associated metadata file {metadataFilePath}"), typeof(GenericDataExtracter));
+                LogManager.Error($"Cannot find document for associated metadata file {metadataFilePath}", typeof(GenericDataExtracter));
             }
             return documentToExtract;
         }
@@ -71,7 +71,7 @@ namespace DIExtraction
             try
             {
                 currentDashboardViewModel.AddDIMessage(new DIMessage(ReportAction.Watcher, string.Format(Resource.DataImporterUI_StartExtractionOfMetadataFile, metadataFilePath), "Black"));
-                LogManager.Info(string.Format($"Load metadata file {metadataFilePath}"), typeof(GenericDataExtracter));
+                LogManager.Info($"Load metadata file {metadataFilePath}", typeof(GenericDataExtracter));
                 // The extension is only known after loading, and the finally block needs it to
                 // rename the moved file correctly. If loading throws, it keeps the ".xml" default
                 // set here.
@@ -175,7 +175,7 @@ namespace DIExtraction
                     }
                 }
                 mySqlTransaction.Commit();
-                LogManager.Info(string.Format($"Document successufully extracted {path}"), typeof(MirovelDataExtracter));
+                LogManager.Info($"Document successufully extracted {path}", typeof(MirovelDataExtracter));
                 currentDashboardViewModel.NbDocsExtracted++;
                 LogManager.Debug("End ExtractDocument ", typeof(GenericDataExtracter));
             }
@@ -197,7 +197,7 @@ namespace DIExtraction
                 }
                 currentDashboardViewModel.NbDocsErrorExtraction++;
                 currentDashboardViewModel.AddDIMessage(new DIMessage(ReportAction.Watcher, string.Format(Resource.DataImporter_ErrorExtraction, doc?.BaseURI.Replace("file:///", string.Empty).Replace("/", "\\")), "Red"));
-                LogManager.Error(string.Format($"Error when extracting document {path}"), typeof(GenericDataExtracter), ex);
+                LogManager.Error($"Error when extracting document {path}", typeof(GenericDataExtracter), ex);
             }
             return idDocument;
         }
@@ -242,7 +242,7 @@ namespace DIExtraction
         {
             try
             {
-                LogManager.Debug(string.Format($"Move metadata file {metadataFilePath} to temp folder"), typeof(GenericDataExtracter));
+                LogManager.Debug($"Move metadata file {metadataFilePath} to temp folder", typeof(GenericDataExtracter));
                 if (!Directory.Exists(DIConst.ImportsDataFolderTemp))
                 {
                     Directory.CreateDirectory(DIConst.ImportsDataFolderTemp);
@@ -251,7 +251,7 @@ namespace DIExtraction
                 // The document id prefixes the name so files with the same name from different
                 // folders rarely collide. The id is 0 when no document was created, -1 when the
                 // insert failed.
-                string tempXMLFile = string.Format($@"{DIConst.ImportsDataFolderTemp}{idDocument}_{Path.GetFileNameWithoutExtension(metadataFilePath)}");
+                string tempXMLFile = $@"{DIConst.ImportsDataFolderTemp}{idDocument}_{Path.GetFileNameWithoutExtension(metadataFilePath)}";
                 string baseTempXMLFile = tempXMLFile;
                 // The loop stops after 50 suffixes. If "_49" also exists, File.Move then fails and
                 // the file stays in place. For example, an existing "12_a.xml" leads to a move to
@@ -352,7 +352,7 @@ namespace DIExtraction
             }
             catch (Exception ex)
             {
-                LogManager.Error(string.Format($"Error in ProcessDocumentMetadata: {metadataFilePath}"), GetType(), ex);
+                LogManager.Error($"Error in ProcessDocumentMetadata: {metadataFilePath}", GetType(), ex);
                 throw;
             }
             finally

@@ -127,7 +127,7 @@ namespace DIExtraction.Upload
                     AddDocumentExtractionError(filePath, null, Resources.Resource.DataImporter_ErrorWhileExtraction + ex.Message);
                 }
                 currentDashboardViewModel.AddDIMessage(new DIMessage(DIEnum.ReportAction.DataImportReport, string.Format(Resources.Resource.DataImporter_ErrorExtraction, filePath), "Red"));
-                LogManager.Error(string.Format(string.Format("Error when extracting document {0}", filePath)), typeof(UploadDataExtracter), ex);
+                LogManager.Error(string.Format("Error when extracting document {0}", filePath), typeof(UploadDataExtracter), ex);
                 currentDashboardViewModel.NbDocsErrorExtraction++;
             }
             finally
