@@ -432,6 +432,7 @@ namespace DIExtraction
         {
             while (true)
             {
+                List<UNCAccessWithCredentials> remoteConnections = new List<UNCAccessWithCredentials>();
                 try
                 {
                     currentDashboardViewModel.SuspendOrStopTreatement();
@@ -440,11 +441,11 @@ namespace DIExtraction
                     {
                         if (dir.UseRemoteFolder)
                         {
-                            using (UNCAccessWithCredentials unc = new UNCAccessWithCredentials())
+                            UNCAccessWithCredentials unc = new UNCAccessWithCredentials();
+                            remoteConnections.Add(unc);
                             {
-                                // The remote connection lasts only inside this using block, so
-                                // files are listed later without it; access then depends on
-                                // credentials cached by the system.
+                                // The remote connection stays open until the end of the cycle, so
+                                // files are listed and extracted with it.
                                 if (unc.NetUseWithCredentials(dir.Value, dir.RemoteFolderSettings.Login, dir.RemoteFolderSettings.Domain, dir.RemoteFolderSettings.Password))
                                 {
                                     if (string.IsNullOrEmpty(dir.Value) || !Directory.Exists(dir.Value))
@@ -467,6 +468,11 @@ namespace DIExtraction
                     {
                         string filePattern = "*";
                         DirectoryInfo dir = new DirectoryInfo(sharedFolder.Value);
+                        if (!dir.Exists)
+                        {
+                            LogManager.Error(string.Format("{0} is empty or not accessible.", sharedFolder.Value), typeof(GenericDataExtracter));
+                            continue;
+                        }
 
                         if (currentGenericConfig.FileExtension == FileExtension.Xml)
                         {
@@ -532,6 +538,7 @@ namespace DIExtraction
                 }
                 finally
                 {
+                    remoteConnections.ForEach(unc => unc.Dispose());
                     // Every cycle, including a failed one, waits 5 seconds before the next scan.
                     Thread.Sleep(5000);
                 }
