@@ -68,6 +68,7 @@ namespace DIExtraction
         {
             var idDocument = 0;
             string extension = ".xml";
+            int nbDocsExtracted = currentDashboardViewModel.NbDocsExtracted;
             try
             {
                 currentDashboardViewModel.AddDIMessage(new DIMessage(ReportAction.Watcher, string.Format(Resource.DataImporterUI_StartExtractionOfMetadataFile, metadataFilePath), "Black"));
@@ -120,10 +121,13 @@ namespace DIExtraction
                 }
                 catch (Exception ex)
                 {
-                    // The decrement assumes this file was counted as extracted; it undoes that
-                    // count before recounting the file as an error.
-                    currentDashboardViewModel.NbDocsExtracted--;
-                    currentDashboardViewModel.NbDocsErrorExtraction++;
+                    // Only a file counted as extracted has that count undone and is recounted as
+                    // an error; a failed extraction was already counted as an error.
+                    if (currentDashboardViewModel.NbDocsExtracted > nbDocsExtracted)
+                    {
+                        currentDashboardViewModel.NbDocsExtracted--;
+                        currentDashboardViewModel.NbDocsErrorExtraction++;
+                    }
                     Utility.AddDocumentError(idDocument, Resource.DataImporter_ErrorWhileExtraction + ex.Message, currentDashboardViewModel.ImportID, MysqlConnection);
                     throw;
                 }
