@@ -100,8 +100,8 @@ namespace DIExtraction
                 }
                 else
                 {
-                    int filingCategoryId = DbAccess.GetsourceFilingCategory(currentDashboardViewModel.ImportID, MysqlConnection).Id;
-                    string idFilingCategory = filingCategoryId.ToString();
+                    int? filingCategoryId = DbAccess.GetsourceFilingCategory(currentDashboardViewModel.ImportID, MysqlConnection)?.Id;
+                    string idFilingCategory = filingCategoryId?.ToString();
                     AddDocumentExtractionError(metadataFilePath, idFilingCategory, Resource.DataImporter_ErrorWhileExtraction + ex.Message);
                 }
                 currentDashboardViewModel.AddDIMessage(new DIMessage(ReportAction.Watcher, string.Format(Resource.DataImporter_ErrorExtraction, metadataFilePath), "Red"));

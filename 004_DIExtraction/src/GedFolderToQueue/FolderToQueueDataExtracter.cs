@@ -85,8 +85,8 @@ namespace DIExtraction.GedFolderToQueue
                     // The filing category is read again here because the value fetched in the try
                     // block is out of scope, and the extraction error must still be tied to a
                     // category.
-                    int FilingCategoryId = DbAccess.GetsourceFilingCategory(currentDashboardViewModel.ImportID, MysqlConnection).Id;
-                    string idFilingCategory = FilingCategoryId.ToString();
+                    int? FilingCategoryId = DbAccess.GetsourceFilingCategory(currentDashboardViewModel.ImportID, MysqlConnection)?.Id;
+                    string idFilingCategory = FilingCategoryId?.ToString();
                     AddDocumentExtractionError(filePath, idFilingCategory, Resource.DataImporter_ErrorWhileExtraction + ex.Message);
                 }
                 currentDashboardViewModel.AddDIMessage(new DIMessage(ReportAction.Extraction, string.Format(Resource.DataImporter_ErrorExtraction, filePath), "Red"));
