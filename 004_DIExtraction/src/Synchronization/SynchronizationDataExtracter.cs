@@ -159,12 +159,12 @@ namespace DIExtraction.Synchronization
             currentDashboardViewModel.AddDIMessage(new DIMessage(DIEnum.ReportAction.DataImportReport, Resources.Resource.DataImporterUI_Message_EndExtractionDownload, "Black"));
             currentDashboardViewModel.EndExtraction = true;
 
-            // This wait has no timeout and no stop check. If the flag is never set, the task
-            // blocks here.
+            // This wait has no timeout; a pause holds it and a stop ends it.
             while (!currentDashboardViewModel.StartSynchronizationUploadExtraction)
             {
                 LogManager.Debug("Waiting for download import to finish", typeof(SynchronizationDataExtracter));
                 System.Threading.Thread.Sleep(2000);
+                currentDashboardViewModel.SuspendOrStopTreatement();
             }
 
             // Resets the flags that the download phase left set, so the import side treats the
