@@ -72,8 +72,13 @@ namespace DIExtraction.Download
                         {
                             ExtractFiles();
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            // A stop is not an extraction error: the outer catch ends the task with it.
+                            if (ex.GetType() == typeof(OperationCanceledException))
+                            {
+                                throw;
+                            }
                             errorInImport = true;
                             currentDashboardViewModel.AddDIMessage(new DIMessage(ReportAction.None, Resource.DataImporter_ErrorWhileExtraction, "Red"));
                         }

@@ -98,8 +98,14 @@ namespace DIExtraction.Synchronization
                         {
                             StartUploadAndDownloadExtraction(uploadExtractor, downloadExtractor);
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            // A stop is not an extraction error: the outer catch ends the task with it.
+                            if (ex.GetType() == typeof(OperationCanceledException))
+                            {
+                                throw;
+                            }
+                            LogManager.Error("An error encountred on Extract Files for synchronization data extracter", GetType(), ex);
                             isEndWithError = true;
                             currentDashboardViewModel.AddDIMessage(new DIMessage(DIEnum.ReportAction.DataImportReport, Resources.Resource.DataImporter_ErrorWhileExtraction, "Red"));
                         }

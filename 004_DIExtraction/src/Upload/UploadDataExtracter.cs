@@ -445,8 +445,13 @@ namespace DIExtraction.Upload
                         {
                             ExtractFiles();
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            // A stop is not an extraction error: the outer catch ends the task with it.
+                            if (ex.GetType() == typeof(OperationCanceledException))
+                            {
+                                throw;
+                            }
                             // A failed pass does not wait for the import to finish.
                             isErrorFound = true;
                             currentDashboardViewModel.AddDIMessage(new DIMessage(DIEnum.ReportAction.DataImportReport, Resources.Resource.DataImporter_ErrorWhileExtraction, "Red"));
