@@ -84,7 +84,10 @@ namespace DIImport
                     LogManager.Error(string.Format("Error saving the import error of document (idDocument={0})", document.Id), typeof(DataImporter), exError);
                 }
 
-                dashboardViewModel.NbDocsErrorImport++;
+                lock (dashboardViewModel)
+                {
+                    dashboardViewModel.NbDocsErrorImport++;
+                }
                 dashboardViewModel.AddDIMessage(new DIMessage(ReportAction.ImportDMSAccess, string.Format("{0}{1} (idDocument={2}, idSource={3})", Resource.DataImporter_ErrorWhileImport, errorMessage, document.Id, document.IdSource), "Red"));
             }
             finally

@@ -268,7 +268,10 @@ namespace DIImport
             dashboardViewModel.AddDIMessage(new DIMessage(ReportAction.Info, string.Format(Resource.DataImporterUI_Message_ImportDownloadSuccess,
                                             document.Id, document.IdPortal), "Black"));
 
-            dashboardViewModel.NbDocsImported++;
+            lock (dashboardViewModel)
+            {
+                dashboardViewModel.NbDocsImported++;
+            }
         }
 
         /// <summary>

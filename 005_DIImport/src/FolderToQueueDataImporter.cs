@@ -220,7 +220,10 @@ namespace DIImport
             // block runs and the exception propagates.
             dashboardViewModel.AddDIMessage(new DIMessage(ReportAction.Succeed, string.Format(Resource.DataImporterUI_Message_ImportToPortalQueueSuccess, document.Id), "Black"));
 
-            dashboardViewModel.NbDocsImported++;
+            lock (dashboardViewModel)
+            {
+                dashboardViewModel.NbDocsImported++;
+            }
         }
     }
 }

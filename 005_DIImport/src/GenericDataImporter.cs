@@ -223,7 +223,10 @@ namespace DIImport
 
                 DbAccess.UpdateDocument(document.Id, (int)ReportAction.Succeed, dashboardViewModel.ImportID, connection, int.Parse(idPortal));
 
-                dashboardViewModel.NbDocsImported++;
+                lock (dashboardViewModel)
+                {
+                    dashboardViewModel.NbDocsImported++;
+                }
 
                 try
                 {

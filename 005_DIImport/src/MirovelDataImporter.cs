@@ -223,7 +223,10 @@ namespace DIImport
 
             DbAccess.UpdateDocument(document.Id, (int)ReportAction.Succeed, dashboardViewModel.ImportID, connection, int.Parse(idPortal));
 
-            dashboardViewModel.NbDocsImported++;
+            lock (dashboardViewModel)
+            {
+                dashboardViewModel.NbDocsImported++;
+            }
 
             LogManager.Info(string.Format("Document with its versions successfully sent to Portal (idDocument={0}, idSource={1}, idPortal={2}, nb versions={3} (including parent document))", document.Id, document.IdSource, idPortal, versions.Count + 1), typeof(DataImporter));
         }

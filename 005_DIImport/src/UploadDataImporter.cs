@@ -221,7 +221,10 @@ namespace DIImport
 
             dashboardViewModel.AddDIMessage(new DIMessage(ReportAction.Succeed, string.Format(Resource.DataImporterUI_Message_ImportToPortalFolderSuccess, documentPathWithoutPrefix + document.Name + "." + document.Extension, idPortalParentDocument), "Black"));
 
-            dashboardViewModel.NbDocsImported++;
+            lock (dashboardViewModel)
+            {
+                dashboardViewModel.NbDocsImported++;
+            }
         }
     }
 }
