@@ -214,14 +214,14 @@ namespace DIImport
 
                 dashboardViewModel.AddDIMessage(new DIMessage(ReportAction.Succeed, string.Format(Resource.DataImporterUI_Message_ImportToPortalSuccess, document.Id, document.IdSource, idPortal, (versions.Count + 1)), "Black"));
 
-                // With DeleteImportedFile the source file is removed before the database update,
-                // so a failing update leaves a retry without its file.
+                DbAccess.UpdateDocument(document.Id, (int)ReportAction.Succeed, dashboardViewModel.ImportID, connection, int.Parse(idPortal));
+
+                // With DeleteImportedFile the source file is removed only after the database
+                // update, so a failing update leaves a retry with its file.
                 if (isDeleteFileImport)
                 {
                     Utility.DeleteFile(documentFilePath);
                 }
-
-                DbAccess.UpdateDocument(document.Id, (int)ReportAction.Succeed, dashboardViewModel.ImportID, connection, int.Parse(idPortal));
 
                 lock (dashboardViewModel)
                 {
