@@ -190,7 +190,7 @@ namespace DIExtraction
                                 {
                                     // Unlike the category import, an invalid metadata row is only
                                     // logged and skipped.
-                                    LogManager.Warn($"Metadata's Mapping is not valid. Please, verify line containing : {readLineRow[0]};{readLineRow[1]}", typeof(DataFiling));
+                                    LogManager.Warn($"Metadata's Mapping is not valid. Please, verify line containing : {string.Join(";", readLineRow)}", typeof(DataFiling));
                                 }
                             }
                         }

@@ -305,10 +305,10 @@ namespace DIExtraction
                 {
                     List<Metadata> documentRelativeMetadata = new List<Metadata>();
                     // The common prefix is computed from the metadata XPaths with bracketed
-                    // predicates removed, plus the file XPath. The greedy pattern removes
-                    // everything from the first "[" to the last "]". Each node matched by this
+                    // predicates removed, plus the file XPath. The lazy pattern removes each
+                    // predicate alone, keeping the steps between them. Each node matched by this
                     // prefix is treated as one document.
-                    string commonStartingXPath = Utility.GetCommonStartingXPath(new List<string>(relativeDocumentMetadata.Select(x => Regex.Replace(x.MetadataXPath, @"\[.*\]", "")).ToList()) { config.FileXPath }.ToArray());
+                    string commonStartingXPath = Utility.GetCommonStartingXPath(new List<string>(relativeDocumentMetadata.Select(x => Regex.Replace(x.MetadataXPath, @"\[.*?\]", "")).ToList()) { config.FileXPath }.ToArray());
                     foreach (var item in relativeDocumentMetadata)
                     {
                         var docMetadaValue = item.MetadataXPath;

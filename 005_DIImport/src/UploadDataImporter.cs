@@ -219,7 +219,7 @@ namespace DIImport
 
                 LogManager.Info(string.Format("Document successfully sent to Portal folder (idDocument={0}, idSource={1}, idDocumentPortal {2} , documentPath {3})", document.Id, document.IdSource, idPortalParentDocument, filename), typeof(DataImporter));
 
-            dashboardViewModel.AddDIMessage(new DIMessage(ReportAction.Succeed, string.Format(Resource.DataImporterUI_Message_ImportToPortalFolderSuccess, documentPathWithoutPrefix + document.Name + "." + document.Extension, idPortalParentDocument), "Black"));
+            dashboardViewModel.AddDIMessage(new DIMessage(ReportAction.Succeed, string.Format(Resource.DataImporterUI_Message_ImportToPortalFolderSuccess, documentPathWithoutPrefix + document.Name + document.Extension, idPortalParentDocument), "Black"));
 
             lock (dashboardViewModel)
             {

@@ -245,7 +245,7 @@ namespace DIExtraction.Upload
                         if (!currentDashboardViewModel.StartImport)
                             currentDashboardViewModel.StartImport = true;
 
-                        if (DisplayTypeImport)
+                        if (DisplayTypeImport && documentToExtract.Id > 0)
                             DbAccess.InsertDocumentMetadatas(documentToExtract, idMetadata, "Upload", MysqlConnection);
                     }
                     // A file that is not new was already counted in the total, so the total is
