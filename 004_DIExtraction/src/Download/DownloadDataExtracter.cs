@@ -225,7 +225,7 @@ namespace DIExtraction.Download
                         }
 
 
-                        if (DisplayTypeImport)
+                        if (DisplayTypeImport && documentToExtract.Id > 0)
                         {
                             DbAccess.InsertDocumentMetadatas(documentToExtract, mapID, "Download", MysqlConnection);
                         }
