@@ -335,8 +335,8 @@ namespace DataImporterUI.ViewModels
         /// <summary>
         /// Used as the CanExecute of delete but always returns true. Its real effect is the
         /// visibility of the delete button on the item. The button is hidden for the selected
-        /// import and for any import that has started. SelectedImport must not be null here. The
-        /// status is read from the database on every evaluation.
+        /// import and for any import that has started. With no import selected, only the status
+        /// counts. The status is read from the database on every evaluation.
         /// </summary>
         public bool SetDeleteButtonVisibility(Import import)
         {
@@ -345,7 +345,7 @@ namespace DataImporterUI.ViewModels
                 Visibility visibility = Visibility.Visible;
                 int status = DbAccess.GetStatusImport(import.ImportID);
                 if(
-                    ((SelectedImport.ImportID == import.ImportID)
+                    ((SelectedImport?.ImportID == import.ImportID)
                     || status == (int)DIEnum.StatusImport.Error
                     || status == (int)DIEnum.StatusImport.Running
                     || status == (int)DIEnum.StatusImport.Success
