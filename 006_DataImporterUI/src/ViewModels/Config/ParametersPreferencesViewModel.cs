@@ -263,9 +263,9 @@ namespace DataImporterUI.ViewModels.Config
                     MaxVersionsNumber = string.Empty;
                 }
 
-                // Upper-casing lets "en-gb" match EN-GB. A null, empty or unlisted culture selects
-                // French.
-                switch (DIConfig.DIConfigInstance.UICulture != null ? DIConfig.DIConfigInstance.UICulture.ToUpper() : string.Empty) 
+                // Upper-casing lets "en-gb" match EN-GB. A missing configuration or a null, empty
+                // or unlisted culture selects French.
+                switch (DIConfig.DIConfigInstance?.UICulture != null ? DIConfig.DIConfigInstance.UICulture.ToUpper() : string.Empty) 
                 {
                     case langEn:
                         IsEnglishSelected = true;
