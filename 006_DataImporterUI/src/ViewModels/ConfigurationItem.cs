@@ -375,7 +375,7 @@ namespace DataImporterUI.ViewModels
 
                             import = new DICommon.DashboardViewModel
                             {
-                                ImportID = import.ImportID
+                                ImportID = lastImport.ImportID
                             };
 
                             // The database receives the start date as text in "yyyy-MM-dd
