@@ -113,6 +113,7 @@ public ConfigureMetadataViewModel(string metadataXPath)
             {
                 _selectedDecimalSymbolVar = value;
                 RaisePropertyChanged("SelectedDecimalSymbol");
+                RaisePropertyChanged("SameSymbolsErrorMessageVisibility");
             }
         }
 
@@ -235,8 +236,9 @@ public ConfigureMetadataViewModel(string metadataXPath)
 
         public void DoValidateCommand(Window win)
         {
-            // Saving is blocked only while the decimal and grouping symbols are identical.
-            if (SameSymbolsErrorMessageVisibility == Visibility.Collapsed)
+            // Saving is blocked while the decimal and grouping symbols are identical or a DATE
+            // type has no date format.
+            if (SameSymbolsErrorMessageVisibility == Visibility.Collapsed && DateFormatMandatoryErrorMessageVisibility == Visibility.Collapsed)
             {
                 MetadataSetting metadataSettings = new MetadataSetting
                 {
