@@ -306,13 +306,13 @@ namespace DataImporterUI.ViewModels.Config
         /// </summary>
         private void DoInstallMySql()
         {
-            if (!ValidateUI())
+            // A second click during an install is ignored: RunWorkerAsync throws
+            // InvalidOperationException while the worker is still busy.
+            if (_installMySQLWorker.IsBusy || !ValidateUI())
             {
                 return;
             }
 
-            // RunWorkerAsync throws InvalidOperationException if the worker is still busy, for
-            // example on a second click during an install.
             _installMySQLWorker.RunWorkerAsync();
         }
 
