@@ -327,8 +327,8 @@ namespace DataImporterUI.ViewModels.Config
 
                 LogManager.Info("Start installing mysql", typeof(ParametersMySQLViewModel), null);
 
-                // ExtractToDirectory throws if any extracted file already exists, so this fails
-                // when the files are already present.
+                // ExtractToDirectory throws if any extracted file already exists, so files left by
+                // an earlier attempt are removed first.
                 if (File.Exists(DIConst.MySQLZipFile))
                 {
                     UnzipMySqlfolder();
@@ -420,6 +420,11 @@ namespace DataImporterUI.ViewModels.Config
         private void UnzipMySqlfolder()
         {
             LogManager.Debug("Start Unzip MySQL file: " + DIConst.MySQLZipFile, typeof(ParametersMySQLViewModel), null);
+
+            if (Directory.Exists(DIConst.MySQLConfigurationFolder))
+            {
+                Directory.Delete(DIConst.MySQLConfigurationFolder, true);
+            }
 
             ZipFile.ExtractToDirectory(DIConst.MySQLZipFile, DIConst.BaseFolder);
 
