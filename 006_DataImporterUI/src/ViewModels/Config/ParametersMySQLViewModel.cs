@@ -337,7 +337,7 @@ namespace DataImporterUI.ViewModels.Config
                 CopyDataFolder();
 
                 // Must run before the service is created and started, since mysqld reads my.ini at
-                // startup. Its failures are only logged, and installation continues.
+                // startup. Its failures stop the installation.
                 ModifyMySqlPort();
                 // The inner quotes are escaped so SC stores a binPath whose --defaults-file path
                 // stays quoted. The trailing service name makes mysqld run as that service. SC
@@ -521,6 +521,7 @@ namespace DataImporterUI.ViewModels.Config
             catch (Exception ex)
             {
                 LogManager.Error("Error when modifing mysql port", typeof(ParametersMySQLViewModel), ex);
+                throw;
             }
         }
 
