@@ -540,7 +540,7 @@ namespace DataImporterUI.ViewModels.Config
                 WindowStyle = ProcessWindowStyle.Hidden
             };
 
-            Process process = new Process();
+            using Process process = new Process();
             process.StartInfo = processInfo;
             process.Start();
             // No timeout, so the worker blocks until the process exits.
