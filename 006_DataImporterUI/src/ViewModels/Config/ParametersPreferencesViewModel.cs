@@ -417,8 +417,9 @@ namespace DataImporterUI.ViewModels.Config
 
                     var message = global::DICommon.Resources.Resource.DataImporter_ConfigurationSuccessufulySaved;
 
-                    // The restart note is added only when the culture actually changed.
-                    if (oldCulture != newCulture)
+                    // The restart note is added only when the culture actually changed. The case
+                    // is ignored, as on load.
+                    if (!string.Equals(oldCulture, newCulture, StringComparison.OrdinalIgnoreCase))
                     {
                         message += "\n\n" + DICommon.Resources.Resource.DataImporter_PleaseRestartApp;
                     }
