@@ -226,18 +226,13 @@ namespace DataImporterUI.ViewModels.Config
             }
         }
 
-        public event PropertyChangedEventHandler PropertyChanged;
-
         /// <summary>
-        /// Raised only when a handler is attached. The string setters above call it even when the
-        /// value is unchanged.
+        /// Raised through the base class event, the one the view binds to. The string setters
+        /// above call it even when the value is unchanged.
         /// </summary>
         protected void OnPropertyChanged(string propertyName)
         {
-            if (PropertyChanged != null)
-            {
-                this.PropertyChanged.Invoke(this, new PropertyChangedEventArgs(propertyName));
-            }
+            this.RaisePropertyChanged(propertyName);
         }
         #endregion
 
