@@ -173,6 +173,8 @@ namespace DataImporterUI
                 MessageBox.Show(DIUtility.GetMessage(ex.Message), DICommon.Resources.Resource.DataImporterUI_Error, MessageBoxButton.OK, MessageBoxImage.Stop);
                 LogManager.Error("An error occurred", typeof(UctDashboard), ex);
                 Utility.ResetUI(this.dashboardViewModel, false);
+                // The start path stops the refresh timer; it is restarted here when the start fails.
+                refreshTimer.Start();
             }
         }
         private void StartImport(string importStartDate)
