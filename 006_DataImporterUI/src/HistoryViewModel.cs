@@ -1238,6 +1238,7 @@ namespace DataImporterUI
         }
 
         BackgroundWorker _backgroundWorkerRefresh;
+        bool _refreshPending;
         /// <summary>
         /// Runs on the worker thread. The filter is rebuilt from the current selections on every
         /// refresh, including the parent id used by the versions view.
@@ -1288,6 +1289,13 @@ namespace DataImporterUI
                {
                    GridRefreshVisibility = Visibility.Collapsed;
                }));
+
+            // A request made while this refresh ran is run now, with the current filter and page.
+            if (_refreshPending)
+            {
+                _refreshPending = false;
+                RefreshHistory();
+            }
         }
 
         private void RefreshHistory()
@@ -1311,8 +1319,8 @@ namespace DataImporterUI
                     _backgroundWorkerRefresh.WorkerReportsProgress = false;
                     _backgroundWorkerRefresh.WorkerSupportsCancellation = true;
                 }
-                // A request made while a refresh is running is dropped, not queued. The running
-                // refresh keeps the filter and page it read when it started.
+                // A request made while a refresh is running is queued once and run when it
+                // ends. The running refresh keeps the filter and page it read when it started.
                 if (!_backgroundWorkerRefresh.IsBusy)
                 {
                     // Removing before adding leaves exactly one handler of each kind, so repeated
@@ -1322,6 +1330,10 @@ namespace DataImporterUI
                     _backgroundWorkerRefresh.RunWorkerCompleted -= new RunWorkerCompletedEventHandler(_backgroundWorkerRefresh_RunWorkerCompleted);
                     _backgroundWorkerRefresh.RunWorkerCompleted += new RunWorkerCompletedEventHandler(_backgroundWorkerRefresh_RunWorkerCompleted);
                     _backgroundWorkerRefresh.RunWorkerAsync();
+                }
+                else
+                {
+                    _refreshPending = true;
                 }
             }
             catch (Exception ex)
