@@ -1356,17 +1356,18 @@ namespace DataImporterUI
             FilterObject filterObject = null;
             try
             {
-                // Create Filter Object and replace ' because Oracle certification who put them so
+                // Create Filter Object. The values reach the query as parameters, so an apostrophe
+                // is kept as typed: doubling it would make "l'acte" match nothing.
                 filterObject = new FilterObject()
                 {
                     IdParent = SelectedFilterIdParent.ToString(),
                     Status = SelectedFilterStatus.ToString(),
-                    IdIntern = ReplaceApostrophes(SelectedFilterIdIntern),
-                    IdDmsSource = ReplaceApostrophes(SelectedFilterIdDmsSource),
-                    NbVersions = ReplaceApostrophes(SelectedFilterNbVersions),
-                    NumVersion = ReplaceApostrophes(SelectedFilterNumVersion),
-                    IdPortal = ReplaceApostrophes(SelectedFilterIdPortal),
-                    Document = ReplaceApostrophes(SelectedFilterDocument),
+                    IdIntern = SelectedFilterIdIntern,
+                    IdDmsSource = SelectedFilterIdDmsSource,
+                    NbVersions = SelectedFilterNbVersions,
+                    NumVersion = SelectedFilterNumVersion,
+                    IdPortal = SelectedFilterIdPortal,
+                    Document = SelectedFilterDocument,
                     ErrorMessage = SelectedFilterErrorMessage,
                 };
 
