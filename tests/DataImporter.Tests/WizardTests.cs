@@ -139,6 +139,13 @@ namespace DataImporterTests
             Assert.Same(setting, restored.MetadataSetting);
         }
 
+        [Fact]
+        public void MappingStep_SameMetadataWithoutFormats_IsEqual()
+        {
+            var metadata = new ModelMetadata("Client", "/Docs/Doc/Client/text()", null) { PortalIndex = new PortalIndex("34") };
+            Assert.True(metadata.IsEqual(metadata));
+        }
+
         private static Configuration NewConfiguration(int type, byte[] serializedConfig)
         {
             return new Configuration { ConfigName = "Wizard " + Guid.NewGuid(), ConfigType = type, ByteArrayConfig = serializedConfig };

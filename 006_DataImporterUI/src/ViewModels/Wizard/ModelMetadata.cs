@@ -48,8 +48,7 @@ namespace DataImporterUI.ViewModels.Wizard
         /// <returns></returns>
         public bool IsEqual(object obj)
         {
-            // Null or empty settings on this side become "". A null value on the other side is
-            // compared as is, so "" and null do not match.
+            // Null or empty settings become "" on both sides, so "" and null match.
             string format = this.MetadataSetting?.DateFormat;
             if (string.IsNullOrEmpty(format))
             {
@@ -73,11 +72,11 @@ namespace DataImporterUI.ViewModels.Wizard
                 // Both sides unmapped count as equal, because null equals null.
                 if (this.PortalIndex?.Id == metadata?.PortalIndex?.Id)
                 {
-                    if (format == metadata.MetadataSetting?.DateFormat)
+                    if (format == (metadata.MetadataSetting?.DateFormat ?? string.Empty))
                     {
-                        if (decimalSeparator == metadata.MetadataSetting?.DecimalSeparator)
+                        if (decimalSeparator == (metadata.MetadataSetting?.DecimalSeparator ?? string.Empty))
                         {
-                            if (separator == metadata.MetadataSetting?.GroupNumeric)
+                            if (separator == (metadata.MetadataSetting?.GroupNumeric ?? string.Empty))
                             {
                                 if (this.MetadataSetting?.Type == metadata.MetadataSetting?.Type)
                                 {
