@@ -513,10 +513,12 @@ namespace DataImporterUI.ViewModels.Wizard
                             SelectedPortalDocumentType = PortalDocumentTypes.FirstOrDefault(t => t.Id == mappingConfiguration.IdPortalDocType);
                         }
                         // A newly added filing category takes priority over the stored type,
-                        // because it is assigned last.
+                        // because it is assigned last. Its id is used once, so later loads keep
+                        // the stored choices.
                         if (idFilingCategoryToSelect > 0)
                         {
                             SelectedPortalDocumentType = PortalDocumentTypes.FirstOrDefault(t => t.Id == idFilingCategoryToSelect);
+                            idFilingCategoryToSelect = 0;
                         }
                     }));
                 }
@@ -632,16 +634,20 @@ namespace DataImporterUI.ViewModels.Wizard
                 if (SelectedPortalDocumentType != null)
                 {
                     // A new object is built each time, but the ModelMetadata instances are shared.
-                    // Each has its PortalIndex set in place and keeps an earlier value when the
-                    // blank entry is chosen.
+                    // Each has its PortalIndex set in place, and cleared when the blank entry or
+                    // nothing is chosen.
                     mappingConfiguration = new MappingConfiguration();
                     mappingConfiguration.IdPortalDocType = SelectedPortalDocumentType.Id;
                     foreach (ModelMetadata modelMetadata in ModelMetadatas)
                     {
                         PortalIndexModel portalIndex = this.ListPortalIndexModel[ModelMetadatas.IndexOf(modelMetadata)].SelectedPortalIndexModel;
-                        if (portalIndex.IdIndexPortal != 0)
+                        if (portalIndex != null && portalIndex.IdIndexPortal != 0)
                         {
                             modelMetadata.PortalIndex = new PortalIndex(portalIndex.IdIndexPortal.ToString(), portalIndex.Name, portalIndex.IsMandatory);
+                        }
+                        else
+                        {
+                            modelMetadata.PortalIndex = null;
                         }
                         mappingConfiguration.ModelListIndex.Add(modelMetadata);
                     }
