@@ -122,8 +122,8 @@ namespace DataImporterUI.ViewModels.Wizard
         }
 
         /// <summary>
-        /// An invalid result is set here, but a valid one is not. When an identifier and value are
-        /// both present, IsValid keeps its previous value.
+        /// A missing identifier or value makes the document path invalid; with both present it is
+        /// valid again.
         /// </summary>
         private void DocumentPathValidation()
         {
@@ -140,6 +140,10 @@ namespace DataImporterUI.ViewModels.Wizard
                     DocumentPathConfiguration.IsValid = false;
                     DocumentPathConfiguration.ErrorMessage = Resource.DataImporterUI_Wizard_FolderUC_EmptyValueMessage;
                 }
+                else
+                {
+                    DocumentPathConfiguration.IsValid = true;
+                }
                 LogManager.Debug("End validation Document Path", typeof(FolderUCViewModel), null);
             }
             else
@@ -149,9 +153,9 @@ namespace DataImporterUI.ViewModels.Wizard
         }
 
         /// <summary>
-        /// A row is invalid if its path is empty, or if an earlier row has exactly the same path.
-        /// The match is case-sensitive, so "C:\a" and "c:\a" both pass. The first row can only fail
-        /// on the empty check.
+        /// A row is invalid if its path is empty, or if an earlier row has the same path. The match
+        /// ignores case and a trailing separator, so "C:\a" and "c:\a\" are the same folder. The
+        /// first row can only fail on the empty check.
         /// </summary>
         private void SharedFoldersValidation()
         {
@@ -170,7 +174,7 @@ namespace DataImporterUI.ViewModels.Wizard
                     bool alreadyExists = false;
                     for (int j = 0; j < i; j++)
                     {
-                        if (FolderConfigurations[j].FolderPath == config.FolderPath)
+                        if (string.Equals(FolderConfigurations[j].FolderPath?.TrimEnd('\\', '/'), config.FolderPath.TrimEnd('\\', '/'), StringComparison.OrdinalIgnoreCase))
                         {
                             config.IsValid = false;
                             config.ErrorMessage = Resource.DataImporterUI_Wizard_FolderUC_FolderAlreadyConfiguredMessage;
@@ -234,7 +238,7 @@ namespace DataImporterUI.ViewModels.Wizard
                 // only if valid nodes are already available.
                 var valueNode = MetadataUCViewModel.xmlDocument.SelectSingleNode(genericConfig.FileXPath);
                 if (valueNode != null && this.DocumentPathConfiguration.ValidNodesCollection != null && this.DocumentPathConfiguration.ValidNodesCollection.Any())
-                    this.DocumentPathConfiguration.SelectedValue = this.DocumentPathConfiguration.ValidNodesCollection.Where(n => n.Text == valueNode.Value).FirstOrDefault();
+                    this.DocumentPathConfiguration.SelectedValue = this.DocumentPathConfiguration.ValidNodesCollection.Where(n => n.Text == valueNode.InnerText).FirstOrDefault();
                 // The restored identifier and value are disabled so they cannot be changed while
                 // editing.
                 if (this.DocumentPathConfiguration.SelectedIdentifier != null)
