@@ -18,10 +18,10 @@ namespace DataImporterUI.Windows.AddFilingCategory
     {
         /// <summary>
         /// Characters blocked in both name boxes: double quote, backslash, colon, asterisk,
-        /// question mark, angle brackets and pipe. Inside the brackets the backslash is literal, so
-        /// it is matched too.
+        /// question mark, angle brackets and pipe. The backslash is doubled, because a single one
+        /// would escape the colon and not be matched itself.
         /// </summary>
-        const string illegalCarcters = @"[""\:*?<>|]";
+        const string illegalCarcters = @"[""\\:*?<>|]";
 
         public UctAddDocumentType()
         {
