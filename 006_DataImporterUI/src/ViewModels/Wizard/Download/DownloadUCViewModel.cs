@@ -184,6 +184,7 @@ namespace DataImporterUI.ViewModels.Wizard.Download
 
             // The frequency only matters when automatic download is enabled. With it off, a 0 or
             // negative value is accepted.
+            FrequencyErrorMessageVisibility = System.Windows.Visibility.Collapsed;
             if (isChecked && FrequencyValue < 1)
             {
                 FrequencyErrorMessageVisibility = System.Windows.Visibility.Visible;

@@ -418,7 +418,7 @@ namespace DataImporterUI.ViewModels.Wizard.FolderToQueue
                 {
                     // Runs in finally so the wait cursor is removed even when a validation call
                     // throws.
-                    Mouse.OverrideCursor = Cursors.Arrow;
+                    Mouse.OverrideCursor = null;
                 }
             }
 
@@ -496,14 +496,14 @@ namespace DataImporterUI.ViewModels.Wizard.FolderToQueue
                         // A failed call is expected to throw. The catch below then marks the entry
                         // as invalid and shows the exception text as the connection error.
                         UsernameApikey = DMSHelper.GetUserName(portalConfig, DIConfig.DIConfigInstance.ProxyConfig);
+                        ErrorMessageForConnexion = string.Empty;
+                        IsAuthenticationValid = true;
                         // A good key still leaves the entry red if the folder check above set an
                         // error message.
                         if (string.IsNullOrEmpty(ErrorMessageForFolder))
                         {
                             IsConfigurationValid = true;
                             ValidateColor = new SolidColorBrush(Colors.Green);
-                            ErrorMessageForConnexion = string.Empty;
-                            IsAuthenticationValid = true;
                             ToolTipState = Resource.DataImporter_ValidConfig;
                         }
                         else

@@ -268,18 +268,18 @@ namespace DataImporterUI.ViewModels.Wizard.Mirovel
             }
             if (!string.IsNullOrEmpty(conf.ImportFromDate))
             {
-                // TryParse uses the current culture. When it fails, tryDateTime holds
-                // DateTime.MinValue and that value is assigned.
+                // The dates are saved in the invariant culture. When parsing fails, the date stays
+                // unset.
                 DateTime tryDateTime;
-                DateTime.TryParse(conf.ImportFromDate, out tryDateTime);
-                StartDate = tryDateTime;
+                if (DateTime.TryParse(conf.ImportFromDate, CultureInfo.InvariantCulture, DateTimeStyles.None, out tryDateTime))
+                    StartDate = tryDateTime;
             }
 
             if (!string.IsNullOrEmpty(conf.ImportToDate))
             {
                 DateTime tryDateTime;
-                DateTime.TryParse(conf.ImportToDate, out tryDateTime);
-                EndDate = tryDateTime;
+                if (DateTime.TryParse(conf.ImportToDate, CultureInfo.InvariantCulture, DateTimeStyles.None, out tryDateTime))
+                    EndDate = tryDateTime;
             }
         }
 

@@ -208,6 +208,7 @@ namespace DataImporterUI.ViewModels.Wizard.Synchronization
 
             // The frequency is checked only while automatic synchronisation is on; when it is off,
             // 0 or a negative value passes.
+            FrequencyErrorMessageVisibility = System.Windows.Visibility.Collapsed;
             if (isChecked && FrequencyValue < 1)
             {
                 FrequencyErrorMessageVisibility = System.Windows.Visibility.Visible;

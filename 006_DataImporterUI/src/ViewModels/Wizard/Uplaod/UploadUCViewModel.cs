@@ -211,6 +211,7 @@ namespace DataImporterUI.ViewModels.Wizard.Uplaod
 
             // A frequency below 1 is rejected only when automatic upload is checked. When it is
             // off, any value passes, including 0 from text that does not parse.
+            FrequencyErrorMessageVisibility = System.Windows.Visibility.Collapsed;
             if (IsChecked && FrequencyValue < 1)
             {
                 FrequencyErrorMessageVisibility = System.Windows.Visibility.Visible;
