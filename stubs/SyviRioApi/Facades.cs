@@ -289,8 +289,8 @@ namespace SyviRioApi
          *   "" = all), ordered by Id; page N (from 1) holds items (N-1)*itemsPerPage+1 .. N*itemsPerPage.
          *   A page past the end holds the header only.
          * - nextPageLink: "" on the last page, else
-         *   "<http(s)://address:port>/api/synctools/folders/<folderId>/files?date=<date>&recursive=<recursive>&page=<last page>&itemsPerPage=<itemsPerPage>"
-         *   (DMSHelper.GetDmsDataForFolder reads its page number as the page count).
+         *   "<http(s)://address:port>/api/synctools/folders/<folderId>/files?date=<date>&recursive=<recursive>&page=<next page>&itemsPerPage=<itemsPerPage>"
+         *   (DMSHelper.GetDmsDataForFolder returns its page number).
          */
         public static ObResponseFolderFilesGET FolderFilesGet(ObRequestFolderFilesGET r, string outputFilePath, out string nextPageLink)
         {
@@ -311,7 +311,7 @@ namespace SyviRioApi
                     csv.Append($"{d.Id};{d.Versions.Last().Md5};2;{s.FolderPath(d.FolderId)}{d.Name}\r\n");
                 File.WriteAllText(outputFilePath, csv.ToString(), new UTF8Encoding(false));
                 return docs.Count > page * perPage
-                    ? $"{r.Ws.BaseUrl}/api/synctools/folders/{folder.Id}/files?date={Uri.EscapeDataString(r.Date ?? "")}&recursive={r.Recursive}&page={(docs.Count + perPage - 1) / perPage}&itemsPerPage={perPage}"
+                    ? $"{r.Ws.BaseUrl}/api/synctools/folders/{folder.Id}/files?date={Uri.EscapeDataString(r.Date ?? "")}&recursive={r.Recursive}&page={page + 1}&itemsPerPage={perPage}"
                     : "";
             });
             return new ObResponseFolderFilesGET();

@@ -188,7 +188,7 @@ namespace DataImporterTests
             string top = DMSHelper.GetFoldersFromParentFolder(diConfig, "1").Single().folder.idFolder;
             string output = Path.Combine(folder, "page.csv");
 
-            Assert.Equal(3, DMSHelper.GetDmsDataForFolder(diConfig, top, "True", output, "", "1", "1"));
+            Assert.Equal(2, DMSHelper.GetDmsDataForFolder(diConfig, top, "True", output, "", "1", "1"));
             Assert.Equal(new[] { third.ToString() }, Listing(diConfig, top, output, page: "2", itemsPerPage: "2").Select(c => c[0]));
             Assert.Equal(new[] { first.ToString() }, Listing(diConfig, top, output, recursive: "False").Select(c => c[0]));
             Assert.Equal(new[] { "/Top/Sub/c.txt" }, Listing(diConfig, top, output, date: since).Select(c => c[3]));

@@ -226,9 +226,12 @@ namespace DataImporterUI.ViewModels.Config
             }
         }
 
+        public event PropertyChangedEventHandler PropertyChanged;
+
         /// <summary>
-        /// Raised through the base class event, the one the view binds to. The string setters
-        /// above call it even when the value is unchanged.
+        /// Raised through the base class event, the one the view binds to (the event above hides
+        /// it and has no subscribers). The string setters above call it even when the value is
+        /// unchanged.
         /// </summary>
         protected void OnPropertyChanged(string propertyName)
         {
