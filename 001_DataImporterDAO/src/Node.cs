@@ -70,12 +70,11 @@ namespace DataImporterDAO
                     {
                         query = Path;
 
-                        var indexof = 0;
                         // Steps back to the slash before '@', so "/root/item/@Id/42" becomes
                         // "/root/item[@Id='42']". With no '@' the index becomes -2 and Remove
                         // throws, which falls back to Path. A path starting with "/@" is left
                         // unchanged.
-                        indexof = query.LastIndexOf('@');
+                        var indexof = query.LastIndexOf('@');
                         indexof--;
 
                         if (indexof != 0)
@@ -85,9 +84,9 @@ namespace DataImporterDAO
                             query = query.Insert(indexof, "[");
 
                             //replace "/" par "='"
-                            var token = query.LastIndexOf('/');
-                            query = query.Remove(token, 1);
-                            query = query.Insert(token, "='");
+                            var slashIndex = query.LastIndexOf('/');
+                            query = query.Remove(slashIndex, 1);
+                            query = query.Insert(slashIndex, "='");
 
                             query += "']";
                         }
@@ -110,13 +109,13 @@ namespace DataImporterDAO
                         // element name into '['. "/root/item/Id/text()" with Text "BANK1" gives
                         // "/root/item[Id/text()='BANK1']", while "/Id/text()" keeps Path.
                         string[] entries = query.Split('/');
-                        var exit = string.Join("/", entries.Take(entries.Count() - 1));
-                        var indexof = exit.LastIndexOf('/');
+                        var elementPath = string.Join("/", entries.Take(entries.Count() - 1));
+                        var indexof = elementPath.LastIndexOf('/');
 
                         if (indexof != 0)
                         {
                             //replace / par [
-                            query = exit.Remove(indexof, 1);
+                            query = elementPath.Remove(indexof, 1);
                             query = query.Insert(indexof, "[");
 
                             //final = /Change/Accounts/Account[Id/text()='BANK1']
