@@ -30,7 +30,7 @@ namespace DataImporterService
             CanShutdown = true;
             ServiceName = "OBDataImporterService";
             DIUtility.InitLog4net();            
-            System.Net.ServicePointManager.DefaultConnectionLimit = 10;
+            System.Net.ServicePointManager.DefaultConnectionLimit = DIConst.DefaultConnectionLimit;
         }
 
         protected override void OnStart(string[] args)
@@ -74,7 +74,7 @@ namespace DataImporterService
             {
                 LogManager.Info("Stopping " + ServiceName, typeof(DataImporterService), null);
                 stopping = true;
-                if (!_shutdownEvent.WaitOne(60000))
+                if (!_shutdownEvent.WaitOne(DIConst.ServiceTimeout))
                 {
                     LogManager.Info("Requested " + ServiceName + " stop thread timeout ", typeof(DataImporterService), null);
                     _startTimer.Stop();
