@@ -310,15 +310,15 @@ namespace DataImporterService
                     }
 
                     int nbAttempts = 60;
-                    // The loop repeats while extractionIsFinished is true. A call to
+                    // The loop repeats while extractionPending is true. A call to
                     // ExtractDocuments that returns without throwing clears it.
-                    bool extractionIsFinished = true;
+                    bool extractionPending = true;
                     do
                     {
                         try
                         {
                             dataExtracter.ExtractDocuments(configuration, dashboardVM);
-                            extractionIsFinished = false;
+                            extractionPending = false;
                         }
                         catch (Exception ex)
                         {
@@ -342,7 +342,7 @@ namespace DataImporterService
                                 Thread.Sleep(30 * 1000);
                             }
                         }
-                    } while (extractionIsFinished);
+                    } while (extractionPending);
                 }
             }
             catch (OperationCanceledException ocex)
@@ -398,7 +398,7 @@ namespace DataImporterService
                 while (true)
                 {
                     //check db only, reduce application speed
-                    int setting = DbAccess.GetStatusImport(dashboardViewModel.ImportID);
+                    int importStatus = DbAccess.GetStatusImport(dashboardViewModel.ImportID);
 
                     DbAccess.GetConfigurationByImportID(dashboardViewModel.ImportID);
 
@@ -410,7 +410,7 @@ namespace DataImporterService
 
                         throw new OperationCanceledException(Resources.Resource.DataImporter_OperationCanceledException, dashboardViewModel.SerializerTokenSource.Token);
                     }
-                    else if (setting == (int)ImportStatus.STOPPED)
+                    else if (importStatus == (int)ImportStatus.STOPPED)
                     {
                         LogManager.Debug($"Import with ID : {dashboardViewModel.ImportID} is stopped ", typeof(DataImporterProcess));
                         dashboardViewModel.StopImport = true;
@@ -420,12 +420,12 @@ namespace DataImporterService
                             StopImport(dashboardViewModel);
                         }
                     }
-                    else if (setting == (int)ImportStatus.SUSPENDED)
+                    else if (importStatus == (int)ImportStatus.SUSPENDED)
                     {
                         LogManager.Debug($"Import with ID : {dashboardViewModel.ImportID} is suspended ", typeof(DataImporterProcess));
                         dashboardViewModel.SuspendImport = true;
                     }
-                    else if (setting == (int)ImportStatus.RESUMED)
+                    else if (importStatus == (int)ImportStatus.RESUMED)
                     {
                         LogManager.Debug($"Import with ID : {dashboardViewModel.ImportID} is resumed ", typeof(DataImporterProcess));
                         dashboardViewModel.SuspendImport = false;
