@@ -84,9 +84,6 @@ namespace DataImporterService
 
                             if (config.ConfigID != 0)
                             {
-                                int configType = config.ConfigType;
-
-                                Task[] tasks = new Task[2];
                                 // The tasks and token sources work on this re-read dashboard, not
                                 // on dashboardVM.
                                 DashboardViewModel currentDashboard = DIUtility.GetSerializedImport(importId);
@@ -96,7 +93,7 @@ namespace DataImporterService
                                 DataExtracter dataExtracter = null;
                                 DataImporter dataImporter = null;
 
-                                switch (configType)
+                                switch (config.ConfigType)
                                 {
                                     case DIEnum.CONFIGTYPE_MIROVEL:
                                         dataExtracter = new MirovelDataExtracter();
@@ -132,7 +129,7 @@ namespace DataImporterService
                                 currentDashboard.ImportTask = Task.Factory.StartNew(() => ImportTask(dataImporter, DIConfig.DIConfigInstance, currentDashboard), currentDashboard.TokenSource.Token);
                                 currentDashboard.SerializerTask = Task.Factory.StartNew(() => SerializerTask(currentDashboard), currentDashboard.SerializerTokenSource.Token);
 
-                                tasks = new Task[] { currentDashboard.ImportTask, currentDashboard.ExtractionTask };
+                                Task[] tasks = new Task[] { currentDashboard.ImportTask, currentDashboard.ExtractionTask };
 
                                 // Runs StopImport once both import and extraction end, whether
                                 // they fail or succeed. The serializer is not awaited. The
