@@ -62,14 +62,13 @@ namespace DataImporterService
             if (null != Utility.IsServiceInstalled("OBDataImporterService"))
             {
                 ServiceInstaller serviceInstaller = new ServiceInstaller();
-                serviceInstaller.Context = new InstallContext();
 
                 // Uses this installer's own context, so the uninstall runs within the current
                 // install session.
                 serviceInstaller.Context = Context;
 
                 serviceInstaller.ServiceName = "OBDataImporterService";
-                ///Uninstall the service
+                // Uninstall the service
                 serviceInstaller.Uninstall(null);
             }
         }
