@@ -5,7 +5,7 @@ using DataImporterUI.ViewModels.Wizard.Download;
 using DataImporterUI.ViewModels.Wizard.FolderToQueue;
 using DataImporterUI.ViewModels.Wizard.Mirovel;
 using DataImporterUI.ViewModels.Wizard.Synchronization;
-using DataImporterUI.ViewModels.Wizard.Uplaod;
+using DataImporterUI.ViewModels.Wizard.Upload;
 using DICommon;
 using DICommon.Resources;
 using GalaSoft.MvvmLight.CommandWpf;

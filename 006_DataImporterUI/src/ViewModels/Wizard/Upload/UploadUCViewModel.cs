@@ -13,7 +13,7 @@ using DICommon.Resources;
 using DICommon.Helper;
 using DataImporterDAO.Utility;
 
-namespace DataImporterUI.ViewModels.Wizard.Uplaod
+namespace DataImporterUI.ViewModels.Wizard.Upload
 {
     /// <summary>
     /// View model for the upload wizard step. It holds a local or network source folder
