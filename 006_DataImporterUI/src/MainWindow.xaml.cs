@@ -127,12 +127,12 @@ namespace DataImporterUI
       {
         this.WindowState = WindowState.Maximized;
         // The button shows the action it will perform next, not the current state.
-        this.buttonRestore.Content = OB.Restore;
+        this.buttonRestore.Content = RestoreButtonCaptions.Restore;
       }
       else
       {
         this.WindowState = WindowState.Normal;
-        this.buttonRestore.Content = OB.Maximize;
+        this.buttonRestore.Content = RestoreButtonCaptions.Maximize;
       }
     }
 

@@ -40,12 +40,12 @@ namespace DataImporterUI.Windows
       {
         this.WindowState = WindowState.Maximized;
         // The button shows the action it will perform next.
-        this.buttonRestore.Content = OB.Restore;
+        this.buttonRestore.Content = RestoreButtonCaptions.Restore;
       }
       else
       {
         this.WindowState = WindowState.Normal;
-        this.buttonRestore.Content = OB.Maximize;
+        this.buttonRestore.Content = RestoreButtonCaptions.Maximize;
       }
     }
 
