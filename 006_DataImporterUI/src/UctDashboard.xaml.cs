@@ -66,10 +66,9 @@ namespace DataImporterUI
             {
                 Utility.StartService();
 
-                // The returned value is an import status, not an ID; the one button toggles
-                // suspend, resume or start depending on it.
-                int idImport = DbAccess.GetStatusImport(this.dashboardViewModel.ImportID);
-                if (idImport == (int)DIEnum.ImportStatus.Processing || idImport == (int)DIEnum.ImportStatus.ExtractionInProgress)
+                // The one button toggles suspend, resume or start depending on the import status.
+                int importStatus = DbAccess.GetStatusImport(this.dashboardViewModel.ImportID);
+                if (importStatus == (int)DIEnum.ImportStatus.Processing || importStatus == (int)DIEnum.ImportStatus.ExtractionInProgress)
                 {
                     // Suspend
                     LogManager.Info("Suspend Import ID: " + this.dashboardViewModel.ImportID, typeof(UctDashboard));
@@ -79,7 +78,7 @@ namespace DataImporterUI
                     // refresh sees the serialized button content change.
                     DbAccess.UpdateImportStatus(this.dashboardViewModel.ImportID, (int)DIEnum.ImportStatus.Paused);
                 }
-                else if (idImport == (int)DIEnum.ImportStatus.Paused)
+                else if (importStatus == (int)DIEnum.ImportStatus.Paused)
                 {
                     // Resume
                     LogManager.Info("Resume Import ID: " + this.dashboardViewModel.ImportID, typeof(UctDashboard));

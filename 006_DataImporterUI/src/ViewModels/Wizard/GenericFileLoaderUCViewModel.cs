@@ -27,7 +27,7 @@ namespace DataImporterUI.ViewModels.Wizard
 
         public int _errSeparatorBorderThickness;
         private Visibility _errMessageVisibility = Visibility.Collapsed;
-        private Visibility _isplayReloadFile = Visibility.Collapsed;
+        private Visibility _displayReloadFile = Visibility.Collapsed;
         private bool _doReloadFile;
 
         /// <summary>
@@ -198,10 +198,10 @@ namespace DataImporterUI.ViewModels.Wizard
 
         public Visibility DisplayReloadFile
         {
-            get { return _isplayReloadFile; }
+            get { return _displayReloadFile; }
             set
             {
-                _isplayReloadFile = value;
+                _displayReloadFile = value;
                 OnPropertyChanged("DisplayReloadFile");
             }
         }

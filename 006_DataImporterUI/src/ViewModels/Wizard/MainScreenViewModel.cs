@@ -737,7 +737,7 @@ namespace DataImporterUI.ViewModels.Wizard
                 }
                 else if (TabFolderToQueueSelected)
                 {
-                    if (FolderToQueueUCViewModel.IsUniqueFolder())
+                    if (FolderToQueueUCViewModel.HasDuplicateFolder())
                     {
                         ShowError(Resource.DataImporterUI_Wizard_FolderUC_FolderAlreadyConfiguredMessage);
                     }

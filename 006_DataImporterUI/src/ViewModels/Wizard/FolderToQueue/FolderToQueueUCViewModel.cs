@@ -602,7 +602,7 @@ namespace DataImporterUI.ViewModels.Wizard.FolderToQueue
         }
 
         /// <returns> True : is duplicates | False : no duplicates </returns>
-        public bool IsUniqueFolder()
+        public bool HasDuplicateFolder()
         {
             // Paths are compared after ToLower, so "C:\Data" and "c:\data" count as the same
             // folder. Entries with no path are left out, so several blank rows never count as
