@@ -1444,9 +1444,9 @@ namespace DataImporterUI
                         sortQuery = string.Format(sortQuery, " Doc_IdPortal ", orderQuery);
                         break;
                     case "Document":
-                        string val1 = string.Format("Doc_Path {0}, ", orderQuery);
-                        string val2 = string.Format("Doc_name {0}", orderQuery);
-                        sortQuery = string.Format(sortQuery, val1, val2);
+                        string pathOrder = string.Format("Doc_Path {0}, ", orderQuery);
+                        string nameOrder = string.Format("Doc_name {0}", orderQuery);
+                        sortQuery = string.Format(sortQuery, pathOrder, nameOrder);
                         break;
                     case "ImportDate":
                         sortQuery = string.Format(sortQuery, " Doc_ImportDate ", orderQuery);

@@ -544,10 +544,10 @@ namespace DataImporterUI
 
                   if (this.SelectedImportModified || this.ExtractionGraph.LabelsStep != this?.dashboardViewModel?.ExtractionStep || this.ImportGraph.LabelsStep != this?.dashboardViewModel?.ImportStep)
                   {
-                      this.ExtractionGraph.LabelsStep = (double)this.dashboardViewModel.ExtractionStep;
-                      this.ExtractionGraph.TicksStep = (double)this.dashboardViewModel.ExtractionStep;
-                      this.ImportGraph.LabelsStep = (double)this.dashboardViewModel.ImportStep;
-                      this.ImportGraph.TicksStep = (double)this.dashboardViewModel.ImportStep;
+                      this.ExtractionGraph.LabelsStep = this.dashboardViewModel.ExtractionStep;
+                      this.ExtractionGraph.TicksStep = this.dashboardViewModel.ExtractionStep;
+                      this.ImportGraph.LabelsStep = this.dashboardViewModel.ImportStep;
+                      this.ImportGraph.TicksStep = this.dashboardViewModel.ImportStep;
                   }
 
                   this.SelectedImportModified = false;

@@ -27,7 +27,7 @@ namespace DataImporterUI.ViewModels
         /// </summary>
         private const string groupingSymbolSpaceStoredInDB = " ";
 
-public ConfigureMetadataViewModel(string metadataXPath)
+        public ConfigureMetadataViewModel(string metadataXPath)
         {
             try
             {

@@ -144,9 +144,7 @@ namespace DataImporterUI.ViewModels.Config
             set 
             {
                 _selectedProtocol = value;
-                var test = _selectedProtocol == protocolHttp;
-
-                if (test)
+                if (_selectedProtocol == protocolHttp)
                 {
                     Port = defaultPortHttp;
                 }
