@@ -167,7 +167,7 @@ namespace DIExtraction.Download
                 FilingCategory filingCategory = DbAccess.GetsourceFilingCategory(currentDashboardViewModel.ImportID, MysqlConnection);
                 // The mapping id is the first metadata entry tied to the source filing category,
                 // or 0 when none matches.
-                int mapID = this.Metadatas.Where(x => x.FilingCategoryId == Convert.ToInt32(filingCategory.Id.ToString())).ToList().Select(x => x.Id).FirstOrDefault();
+                int mapID = this.Metadatas.Where(x => x.FilingCategoryId == filingCategory.Id).ToList().Select(x => x.Id).FirstOrDefault();
 
                 foreach (PortalDocument modifiedFile in modifiedFiles)
                 {

@@ -46,13 +46,12 @@ namespace DIExtraction.GedFolderToQueue
             {
                 currentDashboardViewModel.AddDIMessage(new DIMessage(ReportAction.Extraction, string.Format(Resource.DataImporterUI_StartExtractionDocument, filePath), "Black"));
                 LogManager.Info($"Extracting file {filePath}", typeof(FolderToQueueDataExtracter));
-                var FolderToQueueConfig = DbAccess.GetsourceFilingCategory(currentDashboardViewModel.ImportID, MysqlConnection);
-                LogManager.Info($"GetsourceFilingCategory - FCId = {FolderToQueueConfig?.Id}", GetType());
-                int FilingCategoryId = FolderToQueueConfig.Id;
-                string idFilingCategory = FilingCategoryId.ToString();
+                var filingCategory = DbAccess.GetsourceFilingCategory(currentDashboardViewModel.ImportID, MysqlConnection);
+                LogManager.Info($"GetsourceFilingCategory - FCId = {filingCategory?.Id}", GetType());
+                string idFilingCategory = filingCategory.Id.ToString();
                 // Takes the first metadata of the filing category, or 0 when that category has
                 // none.
-                int metadataId = ((from x in Metadatas.Where(x => x.FilingCategoryId == Convert.ToInt32(idFilingCategory)).ToList() select x.Id)).FirstOrDefault();
+                int metadataId = ((from x in Metadatas.Where(x => x.FilingCategoryId == filingCategory.Id).ToList() select x.Id)).FirstOrDefault();
                 Document document = new Document()
                 {
                     IdSource = idSourceDocument,

@@ -178,7 +178,7 @@ namespace DIExtraction.Upload
                     }
                 }
                 FilingCategory fc = DbAccess.GetsourceFilingCategory(currentDashboardViewModel.ImportID, MysqlConnection);
-                int idMetadata = Metadatas.Where(x => x.FilingCategoryId == Convert.ToInt32(fc.Id.ToString())).ToList().Select(x => x.Id).FirstOrDefault();
+                int idMetadata = Metadatas.Where(x => x.FilingCategoryId == fc.Id).ToList().Select(x => x.Id).FirstOrDefault();
 
                 // Grows the total only when the folder holds more files than the current total.
                 // The per-file step below then lowers it again for every file that is not new.
