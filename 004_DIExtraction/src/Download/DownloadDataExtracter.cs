@@ -165,9 +165,9 @@ namespace DIExtraction.Download
                 }
 
                 FilingCategory filingCategory = DbAccess.GetsourceFilingCategory(currentDashboardViewModel.ImportID, MysqlConnection);
-                // The mapping id is the first metadata entry tied to the source filing category,
-                // or 0 when none matches.
-                int mapID = this.Metadatas.Where(x => x.FilingCategoryId == filingCategory.Id).ToList().Select(x => x.Id).FirstOrDefault();
+                // The id of the first metadata tied to the source filing category, or 0 when none
+                // matches.
+                int idMetadata = this.Metadatas.Where(x => x.FilingCategoryId == filingCategory.Id).ToList().Select(x => x.Id).FirstOrDefault();
 
                 foreach (PortalDocument modifiedFile in modifiedFiles)
                 {
@@ -227,7 +227,7 @@ namespace DIExtraction.Download
 
                         if (DisplayTypeImport && documentToExtract.Id > 0)
                         {
-                            DbAccess.InsertDocumentMetadatas(documentToExtract, mapID, "Download", MysqlConnection);
+                            DbAccess.InsertDocumentMetadatas(documentToExtract, idMetadata, "Download", MysqlConnection);
                         }
                     }
 
@@ -337,7 +337,7 @@ namespace DIExtraction.Download
                     return ExtractionAction.Insert;
                 }
                 //Get the already downloaded file status
-                else if (alreadyDownloadedFile.Status == 3)
+                else if (alreadyDownloadedFile.Status == (int)ImportStatus.Error)
                 {
                     documentToExtract.Version = DbAccess.GetMaxVersionNumber(alreadyDownloadedFile.Id, MysqlConnection);
                     documentToExtract.Id = alreadyDownloadedFile.Id;
@@ -467,7 +467,7 @@ namespace DIExtraction.Download
                     AddDocumentExtractionError(filePath, null, Resource.DataImporter_ErrorWhileExtraction + ex.Message);
                 }
                 currentDashboardViewModel.AddDIMessage(new DIMessage(ReportAction.None, string.Format(Resource.DataImporter_ErrorExtraction, filePath), "Red"));
-                LogManager.Error(string.Format("Error when extracting document {0}", filePath, null), typeof(DownloadDataExtracter), ex);
+                LogManager.Error(string.Format("Error when extracting document {0}", filePath), typeof(DownloadDataExtracter), ex);
                 currentDashboardViewModel.NbDocsErrorExtraction++;
             }
             finally
