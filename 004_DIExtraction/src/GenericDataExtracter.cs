@@ -311,7 +311,6 @@ namespace DIExtraction
                     string commonStartingXPath = Utility.GetCommonStartingXPath(new List<string>(relativeDocumentMetadata.Select(x => Regex.Replace(x.MetadataXPath, @"\[.*?\]", "")).ToList()) { config.FileXPath }.ToArray());
                     foreach (var item in relativeDocumentMetadata)
                     {
-                        var docMetadaValue = item.MetadataXPath;
                         documentRelativeMetadata.Add(new Metadata
                         {
                             FilingCategoryId = item.FilingCategoryId,
@@ -319,7 +318,7 @@ namespace DIExtraction
                             IdDMS = item.IdDMS,
                             IsMandatory = item.IsMandatory,
                             MetadataSettings = item.MetadataSettings,
-                            MetadataXPath = docMetadaValue.Replace(commonStartingXPath + "/", string.Empty)
+                            MetadataXPath = item.MetadataXPath.Replace(commonStartingXPath + "/", string.Empty)
                         });
                     }
 
@@ -447,20 +446,18 @@ namespace DIExtraction
                         {
                             UNCAccessWithCredentials unc = new UNCAccessWithCredentials();
                             remoteConnections.Add(unc);
+                            // The remote connection stays open until the end of the cycle, so
+                            // files are listed and extracted with it.
+                            if (unc.NetUseWithCredentials(dir.Value, dir.RemoteFolderSettings.Login, dir.RemoteFolderSettings.Domain, dir.RemoteFolderSettings.Password))
                             {
-                                // The remote connection stays open until the end of the cycle, so
-                                // files are listed and extracted with it.
-                                if (unc.NetUseWithCredentials(dir.Value, dir.RemoteFolderSettings.Login, dir.RemoteFolderSettings.Domain, dir.RemoteFolderSettings.Password))
+                                if (string.IsNullOrEmpty(dir.Value) || !Directory.Exists(dir.Value))
                                 {
-                                    if (string.IsNullOrEmpty(dir.Value) || !Directory.Exists(dir.Value))
-                                    {
-                                        LogManager.Error(string.Format("{0} is empty or not accessible.", dir.Value), typeof(GenericDataExtracter));
-                                    }
+                                    LogManager.Error(string.Format("{0} is empty or not accessible.", dir.Value), typeof(GenericDataExtracter));
                                 }
-                                else
-                                {
-                                    LogManager.Error(string.Format(Resource.DataImporter_RemoteFolderAccessError, dir.Value), typeof(GenericDataExtracter));
-                                }
+                            }
+                            else
+                            {
+                                LogManager.Error(string.Format(Resource.DataImporter_RemoteFolderAccessError, dir.Value), typeof(GenericDataExtracter));
                             }
                         }
                     }

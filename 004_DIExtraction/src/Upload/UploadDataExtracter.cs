@@ -302,8 +302,7 @@ namespace DIExtraction.Upload
 
                 // Every extraction gets a fresh GUID as its source id, even when the same file is
                 // extracted again.
-                Guid documentGuid = Guid.NewGuid();
-                documentToExtract.IdSource = documentGuid.ToString();
+                documentToExtract.IdSource = Guid.NewGuid().ToString();
                 documentToExtract.CreationDate = (string.IsNullOrEmpty(filePath) ? DateTime.Now : File.GetCreationTime(filePath)).ToString("yyyy-MM-dd HH:mm:ss");
 
                 if (uploadDocument == null)
