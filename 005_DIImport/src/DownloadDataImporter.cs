@@ -27,7 +27,7 @@ namespace DIImport
         public DownloadDataImporter(Configuration configuration, bool displayBeginMessage, bool changeImportStatusAndDisplayEndMessage)
             : base(configuration)
         {
-            configType = 4;
+            configType = CONFIGTYPE_DOWNLOAD;
             this.DisplayBeginEndMessage = displayBeginMessage;
             this.ChangeImportStatusAndDisplayEndMessage = changeImportStatusAndDisplayEndMessage;
         }

@@ -23,9 +23,7 @@ namespace DIImport
         /// </summary>
         public FolderToQueueDataImporter(Configuration configuration) : base(configuration)
         {
-            // Type 2 identifies the FolderToQueue configuration; the local configType read in
-            // ImportDocuments only shadows this field.
-            configType = 2;
+            configType = CONFIGTYPE_FOLDERTOQUEUE;
         }
 
         /// <summary>

@@ -24,8 +24,7 @@ namespace DIImport
         /// </summary>
         public GenericDataImporter(Configuration configuration) : base(configuration)
         {
-            // Type 0 identifies the Generic configuration.
-            configType = 0;
+            configType = CONFIGTYPE_GENERIC;
         }
 
         /// <summary>

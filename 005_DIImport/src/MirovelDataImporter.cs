@@ -22,8 +22,7 @@ namespace DIImport
         /// </summary>
         public MirovelDataImporter(Configuration configuration) : base(configuration)
         {
-            // Type 1 identifies the Mirovel configuration.
-            configType = 1;
+            configType = CONFIGTYPE_MIROVEL;
         }
 
         /// <summary>

@@ -22,8 +22,7 @@ namespace DIImport
         /// </summary>
         public SynchronizationDataImporter(Configuration configuration) : base(configuration)
         {
-            // Type 5 identifies the Synchronization configuration.
-            configType = 5;
+            configType = CONFIGTYPE_SYNCHRONIZATION;
         }
 
         public override void ImportDocuments(DIConfig diConfig, DashboardViewModel dashboardViewModel)

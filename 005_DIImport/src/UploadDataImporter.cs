@@ -35,8 +35,7 @@ namespace DIImport
         /// </summary>
         public UploadDataImporter(Configuration configuration, bool displayBeginMessage, bool changeImportStatusAndDisplayEndMessage) : base(configuration)
         {
-            // Type 3 identifies the Upload configuration to the base importer.
-            configType = 3;
+            configType = CONFIGTYPE_UPLOAD;
             this.DisplayBeginMessage = displayBeginMessage;
             this.ChangeImportStatusAndDisplayEndMessage = changeImportStatusAndDisplayEndMessage;
         }
