@@ -41,9 +41,6 @@ namespace DIImport
                 // charge la sérialisation
                 folderToQueueConfig = configuration.SerializedConfig as FolderToQueueConfig;
 
-                // type de configuration
-                int configType = configuration.ConfigType;
-
                 // connection
                 connection = DbAccess.MySqlConnection(diConfig.DbConfig);
                 DbAccess.OpenConnection(connection);
@@ -77,8 +74,7 @@ namespace DIImport
 
                             // Unlike the upload importer, the list is not filtered here, so the
                             // loop ends only when GetSourceDocuments itself returns no rows.
-                            var documents = DbAccess.GetSourceDocuments(dashboardViewModel.ImportID, connection);
-                            listDocuments = documents;
+                            listDocuments = DbAccess.GetSourceDocuments(dashboardViewModel.ImportID, connection);
 
                             LogManager.Debug(string.Format("Nb documents to import for iteration number {0} = {1}", iteration + 1, listDocuments.Count), typeof(DataImporter));
 

@@ -50,9 +50,6 @@ namespace DIImport
 
                     genericConfig = configuration.SerializedConfig as GenericConfig;
 
-                    // type de configuration
-                    var configType = configuration.ConfigType;
-
                     DMSHelper.ValidateApiKey(diConfig);
 
                     // connection
@@ -86,8 +83,7 @@ namespace DIImport
                                 List<Document> versions = new List<Document>();
                                 List<DocumentMetadata> metadatas = null;
 
-                                var documents = DbAccess.GetSourceDocuments(dashboardViewModel.ImportID, connection);
-                                listDocuments = documents;
+                                listDocuments = DbAccess.GetSourceDocuments(dashboardViewModel.ImportID, connection);
 
                                 // Metadata for the whole batch is fetched in one query, then split
                                 // per document inside the parallel loop.
@@ -198,18 +194,16 @@ namespace DIImport
             // loop logs and retries on its next pass.
             if (!string.IsNullOrEmpty(document.IdFilingCategory))
             {
-                var doc = document;
-
                 string idPortal = string.Empty;
 
                 // Chemin local du document à partir d'un dossier partagé
-                string documentFilePath = Path.Combine(doc.Path, doc.Name + doc.Extension);
+                string documentFilePath = Path.Combine(document.Path, document.Name + document.Extension);
 
-                AddSourceDocumentToPortal(dashboardViewModel, doc, diConfig, documentFilePath, metadatas, remoteFolderParams, isFiledbyRemoteFolder, connection);
+                AddSourceDocumentToPortal(dashboardViewModel, document, diConfig, documentFilePath, metadatas, remoteFolderParams, isFiledbyRemoteFolder, connection);
 
                 // The portal id is read from the document after AddSourceDocumentToPortal, which
                 // is expected to set it; int.Parse below throws if it is empty or not a number.
-                idPortal = doc.IdPortal;
+                idPortal = document.IdPortal;
 
                 dashboardViewModel.AddDIMessage(new DIMessage(ReportAction.Succeed, string.Format(Resource.DataImporterUI_Message_ImportToPortalSuccess, document.Id, document.IdSource, idPortal, (versions.Count + 1)), "Black"));
 
