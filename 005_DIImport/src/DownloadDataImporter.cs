@@ -54,7 +54,7 @@ namespace DIImport
                 DbAccess.OpenConnection(connection);
 
                 bool isExtractionFinished = dashboardViewModel.EndExtraction;
-                int nbToal = 0;
+                int iteration = 0;
 
                 // List doc to download
                 List<Document> documentsToImport = new List<Document>();
@@ -78,7 +78,7 @@ namespace DIImport
                         isExtractionFinished = dashboardViewModel.EndExtraction;
                         if (dashboardViewModel.StartImport)
                         {
-                            if (nbToal == 0 && DisplayBeginEndMessage)  // start message
+                            if (iteration == 0 && DisplayBeginEndMessage)  // start message
                             {
                                 AddStartMessageAndUpdatStatus(dashboardViewModel);
                             }
@@ -91,7 +91,7 @@ namespace DIImport
                             documentsToImport = DbAccess.GetLocalDocuments(dashboardViewModel.ImportID, connection)
                                                 .Where(x => !String.IsNullOrEmpty(x.IdPortal)).ToList();
 
-                            LogManager.Debug($"Nb documents to download for iteration number {nbToal + 1} = {documentsToImport.Count}", typeof(DataImporter));
+                            LogManager.Debug($"Nb documents to download for iteration number {iteration + 1} = {documentsToImport.Count}", typeof(DataImporter));
 
                             // Documents are imported concurrently, up to MaxParallelTasks at a
                             // time. All tasks share this instance's downloadConfig.
@@ -100,9 +100,9 @@ namespace DIImport
                                 AddPrincipalDocument(diConfig, dashboardViewModel, document, metadatas, versions);
                             });
 
-                            LogManager.Debug($"End download documents for iteration num {nbToal + 1}, wait {DIConfig.DIConfigInstance.NbSecSleepBetweenEachImport} seconds before next enumeration", typeof(DataImporter));
+                            LogManager.Debug($"End download documents for iteration num {iteration + 1}, wait {DIConfig.DIConfigInstance.NbSecSleepBetweenEachImport} seconds before next enumeration", typeof(DataImporter));
 
-                            nbToal++;
+                            iteration++;
 
                             // Wait
                             Thread.Sleep(DIConfig.DIConfigInstance.NbSecSleepBetweenEachImport * 1000);
