@@ -296,8 +296,8 @@ namespace DIImport
                 metadataFinal.Add(paths);
 
                 // Add header
-                List<string> metadataList2 = metadataList.Select(x => x.idMetadata).ToList();
-                var headers = new CsvDocumentDatas("Id Document", metadataList2, "Path");
+                List<string> metadataIds = metadataList.Select(x => x.idMetadata).ToList();
+                var headers = new CsvDocumentDatas("Id Document", metadataIds, "Path");
                 var headerFinal = new List<CsvDocumentDatas>();
                 headerFinal.Add(headers);
 
