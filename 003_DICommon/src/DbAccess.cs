@@ -82,7 +82,7 @@ namespace DICommon
                                                                           VALUES (@FC_IdDMS, @Import_Imp_Id);
                                                       SELECT LAST_INSERT_ID()";
 
-        private const string insertMmappingFilingCcategory = @"INSERT INTO Mapping_FilingCategory (FilingCategory_FC_IdSource, FilingCategory_FC_IdPortal)
+        private const string insertMappingFilingCategory = @"INSERT INTO Mapping_FilingCategory (FilingCategory_FC_IdSource, FilingCategory_FC_IdPortal)
                                                                                            VALUES (@FilingCategory_FC_IdSource, @FilingCategory_FC_IdPortal)";
 
         /// <summary>
@@ -110,7 +110,7 @@ namespace DICommon
                                                          ON DUPLICATE KEY UPDATE Meta_StringValue = @Meta_StringValue";
 
         /// <summary>
-        /// The same insert as insertDocument below it, except that it leaves out Doc_IdPortal. Keep
+        /// The same insert as insertDocumentwithIdportal below it, except that it leaves out Doc_IdPortal. Keep
         /// the column list and the parameter list in the same order, because the values are matched
         /// by position.
         /// </summary>
@@ -141,7 +141,7 @@ namespace DICommon
         /// FC_IdDMS comes back upper-cased, so any comparison against it has to be case-insensitive
         /// on the caller side.
         /// </summary>
-        private const string selectFilingCategoryIdByBYIdDMS = @"SELECT FC_Id, UPPER(FC_IdDMS) as FC_IdDMS FROM FilingCategory where Import_Imp_Id=@Import_Imp_Id";
+        private const string selectFilingCategoriesByImportID = @"SELECT FC_Id, UPPER(FC_IdDMS) as FC_IdDMS FROM FilingCategory where Import_Imp_Id=@Import_Imp_Id";
 
         /// <summary>
         /// Only filing categories that have a mapping row count as source categories. An import
@@ -158,7 +158,7 @@ namespace DICommon
                                                         FROM Metadata left outer join metadata_setting setting on metadata.meta_id = setting.meta_id
                                                         where Import_Imp_Id=@Import_Imp_Id";
 
-        private const string selectSourceDoucumentByIdSource = @"
+        private const string selectSourceDocumentByIdSource = @"
                                         SELECT Doc_Id
                                             , Doc_IdSource
                                             ,Doc_IdPortal
@@ -181,7 +181,7 @@ namespace DICommon
                                                            FROM Document
                                                            WHERE Document_Doc_IdParent IS NULL AND Doc_ImportStatusId = @status AND Import_Imp_Id=@Import_Imp_Id";
 
-        private const string selectDoucumentVersions = @"SELECT Doc_Id, Document_Doc_IdParent, Doc_IdSource, Doc_Extension, Doc_VersionNumber, Doc_Name, Doc_Path, Doc_Description , Doc_IdPortal
+        private const string selectDocumentVersions = @"SELECT Doc_Id, Document_Doc_IdParent, Doc_IdSource, Doc_Extension, Doc_VersionNumber, Doc_Name, Doc_Path, Doc_Description , Doc_IdPortal
                                                       FROM Document
                                                       WHERE FIND_IN_SET(Document_Doc_IdParent, @parentId) > 0 AND Import_Imp_Id=@Import_Imp_Id
                                                       ORDER BY Doc_VersionNumber";
@@ -236,7 +236,7 @@ namespace DICommon
 
         private const string selectImportById = "SELECT * FROM import where Imp_Id = @ImportID";
 
-        private const string selectImporStatus = "SELECT Imp_Status FROM import where  Imp_Id= @ImportID";
+        private const string selectImportStatus = "SELECT Imp_Status FROM import where  Imp_Id= @ImportID";
 
         /// <summary>
         /// Only uses metadata from the latest import of the configuration, the one with the highest
@@ -276,7 +276,7 @@ namespace DICommon
 
         private const string selectExtrabyImportId = "SELECT Imp_Extra FROM Import WHERE Imp_Id=@Import_Id";
 
-        private static string selectSourceDoucuments = @"
+        private static string selectSourceDocuments = @"
                                         SELECT Doc_Id
                                             , Document_Doc_IdParent
                                             , Doc_IdSource, Doc_Extension
@@ -295,7 +295,7 @@ namespace DICommon
         /// Unlike the source query, this one also includes version rows and leaves out the
         /// Processing status.
         /// </summary>
-        private static string selectLocalDoucuments = @"
+        private static string selectLocalDocuments = @"
                                         SELECT Doc_Id
                                             , Document_Doc_IdParent
                                             , Doc_IdSource, Doc_Extension
@@ -952,7 +952,7 @@ namespace DICommon
             {
                 using (MySqlCommand myCommand = new MySqlCommand())
                 {
-                    string query = insertMmappingFilingCcategory;
+                    string query = insertMappingFilingCategory;
 
                     myCommand.CommandText = query;
                     myCommand.Connection = mySqlConnection;
@@ -1669,7 +1669,7 @@ namespace DICommon
         {
             DataImporterDAO.Document document = null;
             LogManager.Debug("Start GetDocumentbyIdSource", typeof(DbAccess));
-            using (MySqlCommand myCommand = new MySqlCommand(selectSourceDoucumentByIdSource, mySqlConnection))
+            using (MySqlCommand myCommand = new MySqlCommand(selectSourceDocumentByIdSource, mySqlConnection))
             {
                 myCommand.Parameters.Add(new MySqlParameter("@Import_Imp_Id", MySqlDbType.Int32) { Value = importID });
                 myCommand.Parameters.Add(new MySqlParameter("@IdSource", MySqlDbType.Text) { Value = idSource });
@@ -1710,7 +1710,7 @@ namespace DICommon
                 using (MySqlCommand myCommand = new MySqlCommand())
                 {
                     myCommand.Parameters.Add(new MySqlParameter("@Import_Imp_Id", MySqlDbType.Int32) { Value = importID });
-                    string query = selectFilingCategoryIdByBYIdDMS;
+                    string query = selectFilingCategoriesByImportID;
 
                     myCommand.CommandText = query;
                     myCommand.Connection = mySqlConnection;
@@ -2716,7 +2716,7 @@ namespace DICommon
             {
                 mySqlConnection = DbAccess.MySqlConnection(DIConfig.DIConfigInstance.DbConfig);
                 OpenConnection(mySqlConnection);
-                using (MySqlCommand myCommand = new MySqlCommand(selectImporStatus, mySqlConnection))
+                using (MySqlCommand myCommand = new MySqlCommand(selectImportStatus, mySqlConnection))
                 {
                     myCommand.Parameters.Add(new MySqlParameter("@ImportID", MySqlDbType.Int32) { Value = importId });
 
@@ -2749,7 +2749,7 @@ namespace DICommon
             List<DataImporterDAO.Document> listDocuments = new List<DataImporterDAO.Document>();
 
 
-            using (MySqlCommand myCommand = new MySqlCommand(selectSourceDoucuments, mySqlConnection))
+            using (MySqlCommand myCommand = new MySqlCommand(selectSourceDocuments, mySqlConnection))
             {
                 myCommand.Parameters.Add(new MySqlParameter("@Import_Imp_Id", MySqlDbType.Int32) { Value = importID });
                 // At most 100 documents come back per call, so callers have to loop until this
@@ -2795,7 +2795,7 @@ namespace DICommon
             List<DataImporterDAO.Document> listDocuments = new List<DataImporterDAO.Document>();
             LogManager.Debug("Start GetLocalDocuments", typeof(DbAccess));
 
-            using (MySqlCommand myCommand = new MySqlCommand(selectLocalDoucuments, mySqlConnection))
+            using (MySqlCommand myCommand = new MySqlCommand(selectLocalDocuments, mySqlConnection))
             {
                 myCommand.Parameters.Add(new MySqlParameter("@Import_Imp_Id", MySqlDbType.Int32) { Value = importID });
                 myCommand.Parameters.Add(new MySqlParameter("@maxLimit", MySqlDbType.Int32) { Value = 100 });
@@ -2864,7 +2864,7 @@ namespace DICommon
         {
             List<DataImporterDAO.Document> documentVersions = new List<DataImporterDAO.Document>();
 
-            using (MySqlCommand myCommand = new MySqlCommand(selectDoucumentVersions, mySqlConnection))
+            using (MySqlCommand myCommand = new MySqlCommand(selectDocumentVersions, mySqlConnection))
             {
                 myCommand.Parameters.Add(new MySqlParameter("@Import_Imp_Id", MySqlDbType.Int32) { Value = importID });
                 // The ids are joined into a single string for FIND_IN_SET. An empty list gives ""
