@@ -952,9 +952,7 @@ namespace DICommon
             {
                 using (MySqlCommand myCommand = new MySqlCommand())
                 {
-                    string query = insertMappingFilingCategory;
-
-                    myCommand.CommandText = query;
+                    myCommand.CommandText = insertMappingFilingCategory;
                     myCommand.Connection = mySqlConnection;
                     myCommand.CommandType = System.Data.CommandType.Text;
                     myCommand.Parameters.Add(new MySqlParameter("@FilingCategory_FC_IdSource", MySqlDbType.Int32) { Value = idFilingCategory });
@@ -1037,9 +1035,7 @@ namespace DICommon
             {
                 using (MySqlCommand myCommand = new MySqlCommand())
                 {
-                    string query = insertMappingMetadata;
-
-                    myCommand.CommandText = query;
+                    myCommand.CommandText = insertMappingMetadata;
                     myCommand.Connection = mySqlConnection;
                     myCommand.CommandType = System.Data.CommandType.Text;
 
@@ -1170,8 +1166,7 @@ namespace DICommon
 
             using (MySqlCommand myCommand = new MySqlCommand())
             {
-                string query = insertDocumentMetadatas;
-                myCommand.CommandText = query;
+                myCommand.CommandText = insertDocumentMetadatas;
                 myCommand.Connection = mySqlConnection;
                 myCommand.CommandType = System.Data.CommandType.Text;
 
@@ -1256,9 +1251,7 @@ namespace DICommon
                 LogManager.Debug(string.Format("Start InsertComment for idDocument {0}", idDoc), typeof(DbAccess));
                 using (MySqlCommand myCommand = new MySqlCommand())
                 {
-                    string query = insertComment;
-
-                    myCommand.CommandText = query;
+                    myCommand.CommandText = insertComment;
                     myCommand.Connection = mySqlConnection;
                     myCommand.CommandType = System.Data.CommandType.Text;
                     myCommand.Parameters.Add(new MySqlParameter("@idDoc", MySqlDbType.Int32) { Value = idDoc });
@@ -1710,9 +1703,8 @@ namespace DICommon
                 using (MySqlCommand myCommand = new MySqlCommand())
                 {
                     myCommand.Parameters.Add(new MySqlParameter("@Import_Imp_Id", MySqlDbType.Int32) { Value = importID });
-                    string query = selectFilingCategoriesByImportID;
 
-                    myCommand.CommandText = query;
+                    myCommand.CommandText = selectFilingCategoriesByImportID;
                     myCommand.Connection = mySqlConnection;
                     myCommand.CommandType = System.Data.CommandType.Text;
 
@@ -1755,9 +1747,8 @@ namespace DICommon
                     using (MySqlCommand myCommand = new MySqlCommand())
                     {
                         myCommand.Parameters.Add(new MySqlParameter("@Import_Imp_Id", MySqlDbType.Int32) { Value = importID });
-                        string query = selectSourceFilingCategoryIdByImportID;
 
-                        myCommand.CommandText = query;
+                        myCommand.CommandText = selectSourceFilingCategoryIdByImportID;
                         myCommand.Connection = mySqlConnection;
                         myCommand.CommandType = System.Data.CommandType.Text;
 
@@ -1814,9 +1805,8 @@ namespace DICommon
             using (MySqlCommand myCommand = new MySqlCommand())
             {
                 myCommand.Parameters.Add(new MySqlParameter("@Import_Imp_Id", MySqlDbType.Int32) { Value = importID });
-                string query = selectMetadataIdByFC_Id;
 
-                myCommand.CommandText = query;
+                myCommand.CommandText = selectMetadataIdByFC_Id;
                 myCommand.Connection = mySqlConnection;
                 myCommand.CommandType = System.Data.CommandType.Text;
 
@@ -1859,9 +1849,8 @@ namespace DICommon
             using (MySqlCommand myCommand = new MySqlCommand())
             {
                 myCommand.Parameters.Add(new MySqlParameter("@idConfig", MySqlDbType.Int32) { Value = idConfiguration });
-                string query = selectMetadatasConfiguration;
 
-                myCommand.CommandText = query;
+                myCommand.CommandText = selectMetadatasConfiguration;
                 myCommand.Connection = Utility.MySqlConnectionInstance;
                 myCommand.CommandType = System.Data.CommandType.Text;
 
@@ -2005,10 +1994,9 @@ namespace DICommon
 
             using (MySqlCommand myCommand = new MySqlCommand())
             {
-                string query = selectMapping_filingcategory;
                 myCommand.Parameters.Add(new MySqlParameter("@Import_Imp_Id", MySqlDbType.Int32) { Value = importID });
 
-                myCommand.CommandText = query;
+                myCommand.CommandText = selectMapping_filingcategory;
                 myCommand.Connection = mySqlConnection;
                 myCommand.CommandType = System.Data.CommandType.Text;
 
@@ -2281,9 +2269,7 @@ namespace DICommon
 
             using (MySqlCommand myCommand = new MySqlCommand())
             {
-                string query = maxVersionnumber;
-
-                myCommand.CommandText = query;
+                myCommand.CommandText = maxVersionnumber;
                 myCommand.Parameters.AddWithValue("Document_Doc_Id", idDocument);
                 myCommand.Connection = mySqlConnection;
                 myCommand.CommandType = System.Data.CommandType.Text;
@@ -2314,9 +2300,7 @@ namespace DICommon
             LogManager.Debug("Start GetConfigurations", typeof(DbAccess));
             using (MySqlCommand myCommand = new MySqlCommand())
             {
-                string query = selectAllConfigurations;
-
-                myCommand.CommandText = query;
+                myCommand.CommandText = selectAllConfigurations;
                 myCommand.Connection = mySqlConnection;
                 myCommand.CommandType = System.Data.CommandType.Text;
 
@@ -2351,9 +2335,7 @@ namespace DICommon
                 LogManager.Debug($"Start GetConfiguration for Id = {idConfig}", typeof(DbAccess));
                 using (MySqlCommand myCommand = new MySqlCommand())
                 {
-                    string query = selectConfigurationById;
-
-                    myCommand.CommandText = query;
+                    myCommand.CommandText = selectConfigurationById;
                     myCommand.Connection = Utility.MySqlConnectionInstance;
                     myCommand.CommandType = System.Data.CommandType.Text;
                     myCommand.Parameters.Add(new MySqlParameter("@ConfigID", MySqlDbType.Int32) { Value = idConfig });
@@ -2404,9 +2386,8 @@ namespace DICommon
                     OpenConnection(mySqlConnection);
 
                     myCommand.Parameters.Add(new MySqlParameter("@ImportID", MySqlDbType.Int32) { Value = importID });
-                    string query = selectConfigurationForImportID;
 
-                    myCommand.CommandText = query;
+                    myCommand.CommandText = selectConfigurationForImportID;
                     myCommand.Connection = mySqlConnection;
                     myCommand.CommandType = System.Data.CommandType.Text;
 
@@ -2839,9 +2820,8 @@ namespace DICommon
             int correctCount = 0;
 
             LogManager.Debug("Start GetCountSourceDocuments", typeof(DbAccess));
-            string query = selectCountDocumentsToImport;
 
-            using (MySqlCommand myCommand = new MySqlCommand(query, mySqlConnection))
+            using (MySqlCommand myCommand = new MySqlCommand(selectCountDocumentsToImport, mySqlConnection))
             {
                 myCommand.Parameters.Add(new MySqlParameter("@Import_Imp_Id", MySqlDbType.Int32) { Value = importID });
                 // Counts only root documents whose status is NotTransferred.
