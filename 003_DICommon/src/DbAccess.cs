@@ -1334,7 +1334,7 @@ namespace DICommon
                     myCommand.Connection = mySqlConnection;
                     // Status 1 or null leaves Doc_ImportDate unchanged. Any other status also
                     // stamps the import date with the current time.
-                    if (docImportStatusId == 1 || docImportStatusId == null)
+                    if (docImportStatusId == (int)DIEnum.ImportStatus.Processing || docImportStatusId == null)
                     {
                         myCommand.CommandText = updateDocumentStatus;
                     }
@@ -1424,7 +1424,7 @@ namespace DICommon
                 }
                 else
                 {
-                    query += string.Format(importStatusNotNull, oldStatusId); ;
+                    query += string.Format(importStatusNotNull, oldStatusId);
                 }
 
                 LogManager.Debug("Start updating status for documents", typeof(DbAccess));
@@ -1767,7 +1767,7 @@ namespace DICommon
                 catch (Exception ex)
                 {
                     LogManager.Error(string.Format("Error getting source filing category (importID={0}) - nb max tries left {1} - MySQL state {2}", importID, nbTries, mySqlConnection.State), typeof(DbAccess), ex);
-                    System.Threading.Thread.Sleep(5000);
+                    System.Threading.Thread.Sleep(DIConst.SleepTime5s);
 
                     // Reopens the connection only when it is no longer open. Open errors are
                     // logged, and the next attempt will fail and log again.
@@ -2735,7 +2735,7 @@ namespace DICommon
                 myCommand.Parameters.Add(new MySqlParameter("@Import_Imp_Id", MySqlDbType.Int32) { Value = importID });
                 // At most 100 documents come back per call, so callers have to loop until this
                 // returns an empty list.
-                myCommand.Parameters.Add(new MySqlParameter("@maxLimit", MySqlDbType.Int32) { Value = 100 });
+                myCommand.Parameters.Add(new MySqlParameter("@maxLimit", MySqlDbType.Int32) { Value = DIConst.MaxNbDocToExtractOrImport });
 
                 using (MySqlDataReader reader = myCommand.ExecuteReader())
                 {
@@ -2779,7 +2779,7 @@ namespace DICommon
             using (MySqlCommand myCommand = new MySqlCommand(selectLocalDocuments, mySqlConnection))
             {
                 myCommand.Parameters.Add(new MySqlParameter("@Import_Imp_Id", MySqlDbType.Int32) { Value = importID });
-                myCommand.Parameters.Add(new MySqlParameter("@maxLimit", MySqlDbType.Int32) { Value = 100 });
+                myCommand.Parameters.Add(new MySqlParameter("@maxLimit", MySqlDbType.Int32) { Value = DIConst.MaxNbDocToExtractOrImport });
 
                 using (MySqlDataReader reader = myCommand.ExecuteReader())
                 {
@@ -3093,7 +3093,7 @@ namespace DICommon
             if (!string.IsNullOrWhiteSpace(filterObject.Status))
             {
                 // A status of "0" means no status filter.
-                if (!filterObject.Status.ToString().Equals(0.ToString()))
+                if (!filterObject.Status.Equals(DIConst.StatusAllValue.ToString()))
                 {
                     list.Add(statusLike);
                 }
