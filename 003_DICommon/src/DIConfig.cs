@@ -88,7 +88,7 @@ namespace DICommon
         /// <value>
         /// The maximum di messages to keep.
         /// </value>
-        public int MaxDIMessages { get; set; } = 50;
+        public int MaxDIMessages { get; set; } = DIConst.MaxDIMessages;
 
         /// <summary>
         /// Gets or sets the header regex.
@@ -104,7 +104,7 @@ namespace DICommon
         /// <value>
         /// The nb days keep docs.
         /// </value>
-        public int NbDaysKeepDocs { get; set; } = 7;
+        public int NbDaysKeepDocs { get; set; } = DIConst.DefaultNbDaysKeepDocs;
 
         /// <summary>
         /// Gets or sets the nb sec sleep between each import.
@@ -228,10 +228,10 @@ namespace DICommon
                 }
                 // Values above 50 are capped at 50 instead of being rejected; for example 120
                 // becomes 50.
-                if (config.MaxDIMessages > 50)
+                if (config.MaxDIMessages > DIConst.MaxDIMessages)
                 {
-                    LogManager.Debug(string.Format(string.Format("Maximum value for MaxDIMessages is {0}", 50)), typeof(DIConfig));
-                    config.MaxDIMessages = 50;
+                    LogManager.Debug(string.Format("Maximum value for MaxDIMessages is {0}", DIConst.MaxDIMessages), typeof(DIConfig));
+                    config.MaxDIMessages = DIConst.MaxDIMessages;
                 }
                 LogManager.Debug("End loading DIConfig " + DIConst.ConfigFile, typeof(DIConfig));
             }
