@@ -16,7 +16,6 @@ namespace DICommon
 {
     using GalaSoft.MvvmLight;
     using Newtonsoft.Json;
-    using System.Windows;
 
     /// <summary>
     /// Holds dashboard state shared by the UI and the worker tasks. The XmlInclude attributes let
@@ -76,7 +75,7 @@ namespace DICommon
         private object _lock = new object();
         private bool _startSynchronizationExtraction;
 
-        private bool _startSynchronizationDownloadImport;
+        private bool _startSynchronizationUploadImport;
 
         private bool _importFinished;
 
@@ -134,8 +133,8 @@ namespace DICommon
         /// <summary>
         /// Placeholder step until a total is assigned and the angular setters recompute it.
         /// </summary>
-        private int _extractionStep = 100000;
-        private int _importStep = 100000;
+        private int _extractionStep = DIConst.LabelsStep;
+        private int _importStep = DIConst.LabelsStep;
 
         /// <summary>
         /// double value for calculating ExtractionStep and AngularNbDocsTotal
@@ -181,7 +180,7 @@ namespace DICommon
             Timer = new System.Timers.Timer();
             // timer_Tick adds exactly one second to TimeSpent per tick, so the interval must stay
             // at 1000 ms. The timer is started only through StartTimer.
-            this.Timer.Interval = 1000; //refresh time left in GUI  every seconde
+            this.Timer.Interval = DIConst.RefreshInterval; //refresh time left in GUI  every seconde
             // Removing a handler that was never attached does nothing, so the handler is attached
             // exactly once.
             this.Timer.Elapsed -= new ElapsedEventHandler(this.timer_Tick);
@@ -475,14 +474,14 @@ namespace DICommon
         {
             get
             {
-                return this._startSynchronizationDownloadImport;
+                return this._startSynchronizationUploadImport;
             }
 
             set
             {
-                if (this._startSynchronizationDownloadImport != value)
+                if (this._startSynchronizationUploadImport != value)
                 {
-                    this._startSynchronizationDownloadImport = value;
+                    this._startSynchronizationUploadImport = value;
                 }
 
                 this.OnPropertyChanged("StartSynchronizationUploadImport");
@@ -1268,8 +1267,8 @@ namespace DICommon
                 actualTime = actualTime.Add(new TimeSpan(0, 0, 1));
                 this.TimeSpent = actualTime.ToString();
 
-                double extractsecnd = 0;
-                double importsecnd = 0;
+                double extractSeconds = 0;
+                double importSeconds = 0;
 
                 if (this.NbDocsExtracted > 0 || this.NbDocsErrorExtraction > 0)
                 {
@@ -1280,7 +1279,7 @@ namespace DICommon
                         // For example, 120 s spent, 40 processed (errors included) and 100 in
                         // total gives 120 / 40 * 60 = 180 s. The outer check guarantees a non-zero
                         // divisor. Once the total is reached the estimate stays 0.
-                        extractsecnd = Math.Round(actualTime.TotalSeconds / this.AngularNbDocsExtracted * (this.NbDocsTotal - this.AngularNbDocsExtracted));
+                        extractSeconds = Math.Round(actualTime.TotalSeconds / this.AngularNbDocsExtracted * (this.NbDocsTotal - this.AngularNbDocsExtracted));
                     }
                 }
 
@@ -1291,14 +1290,14 @@ namespace DICommon
                         actualTime = TimeSpan.Parse(this.TimeSpent);
                         // Same estimate for import. For example, 300 s spent, 50 handled and 200
                         // in total gives 300 / 50 * 150 = 900 s.
-                        importsecnd = Math.Round(actualTime.TotalSeconds / this.AngularNbDocsImported * (this.NbDocstoImportTotal - this.AngularNbDocsImported));
+                        importSeconds = Math.Round(actualTime.TotalSeconds / this.AngularNbDocsImported * (this.NbDocstoImportTotal - this.AngularNbDocsImported));
                     }
                 }
 
-                actualTime = TimeSpan.FromSeconds(extractsecnd);
+                actualTime = TimeSpan.FromSeconds(extractSeconds);
                 this.ExtractTimeLeft = actualTime.ToString();
 
-                actualTime = TimeSpan.FromSeconds(importsecnd);
+                actualTime = TimeSpan.FromSeconds(importSeconds);
                 this.ImportTimeLeft = actualTime.ToString();
             }
             catch (Exception ex)
@@ -1306,9 +1305,8 @@ namespace DICommon
                 // Any failure in the calculation resets both estimates to zero rather than leaving
                 // the last values on screen.
                 LogManager.Error(string.Empty, typeof(DashboardViewModel), ex);
-                TimeSpan zeroTime = TimeSpan.Zero;
-                this.ExtractTimeLeft = zeroTime.ToString();
-                this.ImportTimeLeft = zeroTime.ToString();
+                this.ExtractTimeLeft = TimeSpan.Zero.ToString();
+                this.ImportTimeLeft = TimeSpan.Zero.ToString();
             }
         }
 
@@ -1320,11 +1318,11 @@ namespace DICommon
 
                 if (this.ImportStartDate != null)
                 {
-                    var TimeSpen = now.Subtract(this.ImportStartDate.Value);
+                    var totalTimeSpent = now.Subtract(this.ImportStartDate.Value);
 
                     // Wall-clock time since the import start. For example, a start 90 minutes ago
                     // shows "00.01:30:00".
-                    this.TotalTimeSpent = TimeSpen.ToString(TimeFormat);
+                    this.TotalTimeSpent = totalTimeSpent.ToString(TimeFormat);
                 }
             }
         }
