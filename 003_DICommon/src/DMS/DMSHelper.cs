@@ -107,7 +107,7 @@ namespace DICommon.DMS
                     // key are accepted and that at least one key exists.
                     if (response.ApiKeys == null || !response.ApiKeys.Any())
                     {
-                        throw new Exception(Resource.DataImporter_NoApiKeyFound); ;
+                        throw new Exception(Resource.DataImporter_NoApiKeyFound);
                     }
                 }
             }
@@ -148,7 +148,7 @@ namespace DICommon.DMS
             // ToDictionary throw. The first non-empty value in each group wins. A group with only
             // empty values maps to null.
             Dictionary<string, string> dic = metadatas.GroupBy(p => p.MetaIdPortal, StringComparer.OrdinalIgnoreCase)
-                .ToDictionary(g => g.Key, g => g.Select(docMetadata => docMetadata).FirstOrDefault(docMetadata => !string.IsNullOrEmpty(docMetadata.MetaValue))?.MetaValue, StringComparer.OrdinalIgnoreCase);
+                .ToDictionary(g => g.Key, g => g.FirstOrDefault(docMetadata => !string.IsNullOrEmpty(docMetadata.MetaValue))?.MetaValue, StringComparer.OrdinalIgnoreCase);
             SyviRioApi.Common.Serialisation.Document2 dms3Document = new SyviRioApi.Common.Serialisation.Document2
             {
                 name = Path.GetFileNameWithoutExtension(documentPath),
@@ -350,11 +350,11 @@ namespace DICommon.DMS
         public static string UploadChunk(DIConfig diConfig, byte[] byteArray, string uploadId, string offset, string sourcePath, out string error)
         {
             SyviRioApi.Common.Request.ObWsRequest request = CreateObWsRequest(diConfig.PortalConfig, diConfig.ProxyConfig, true, true);
-            string chunckHash = DIUtility.GetMd5HashFromByte(byteArray);
+            string chunkHash = DIUtility.GetMd5HashFromByte(byteArray);
             try
             {
                 error = string.Empty;
-                var response = SyviRioApi.WSRestV3Facade.UploadDocumentByChunk(new SyviRioApi.WSRestV3Request.Browse.ObRequestUploadDocumentByChunk(request, byteArray, uploadId, offset, chunckHash, SyviRioApi.Common.Utility.ObChecksumAlgo.MD5));
+                var response = SyviRioApi.WSRestV3Facade.UploadDocumentByChunk(new SyviRioApi.WSRestV3Request.Browse.ObRequestUploadDocumentByChunk(request, byteArray, uploadId, offset, chunkHash, SyviRioApi.Common.Utility.ObChecksumAlgo.MD5));
                 // On success the request is disposed here, before returning. On failure it is
                 // disposed after the catch blocks instead.
                 if (request != null && response != null)
@@ -576,7 +576,7 @@ namespace DICommon.DMS
             LogManager.Debug("Create ObWsRequest ", typeof(DMSHelper), null);
             SyviRioApi.Common.Request.ObWsRequest request = null;
             bool allowWriteStreamBuffering = false;
-            WebProxy proxy = CreatProxy(proxyConfig, ref allowWriteStreamBuffering);
+            WebProxy proxy = CreateProxy(proxyConfig, ref allowWriteStreamBuffering);
             SyviRioApi.Common.Request.GPSInfos gpsInfos = null;
 
             try
@@ -590,7 +590,7 @@ namespace DICommon.DMS
                 }
 
                 // Chunked or document sends use the portal's own write-stream-buffering setting.
-                // Other calls use the value from CreatProxy, which is always false.
+                // Other calls use the value from CreateProxy, which is always false.
                 if (sendChunked)
                 {
                     request = new SyviRioApi.Common.Request.ObWsRequest(portalConfig.Login, portalConfig.Password, portalConfig.ApiKey, portalConfig.Address, portalConfig.Port.ToString(), portalConfig.UseSSL, proxy, timeout, gpsInfos, false, true, portalConfig.AllowWriteStreamBuffering);
@@ -692,7 +692,7 @@ namespace DICommon.DMS
         {
             // Falls back to "1.0.0" when the portal cannot be reached or answers with an error.
             // Errors are only logged here, never thrown.
-            string version = "1.0.0";
+            string version = DIConst.DefaultDmsVersion;
             SyviRioApi.Common.Request.ObWsRequest request = CreateObWsRequest(diConfig.PortalConfig, diConfig.ProxyConfig);
             try
             {
@@ -845,7 +845,7 @@ namespace DICommon.DMS
 
         }
 
-        public static int GetDmsDataForFolder(DIConfig diConfig, string folderId, string recursive, string ouputFilePath, string date, string page, string itemsPerPage)
+        public static int GetDmsDataForFolder(DIConfig diConfig, string folderId, string recursive, string outputFilePath, string date, string page, string itemsPerPage)
         {
             SyviRioApi.WSSyncToolsResponse.Folders.ObResponseFolderFilesGET response = null;
             SyviRioApi.Common.Request.ObWsRequest obWsRequest = CreateObWsRequest(diConfig.PortalConfig, diConfig.ProxyConfig);
@@ -853,7 +853,7 @@ namespace DICommon.DMS
             {
                 int pageNum = 1;
                 string nextPageLink = string.Empty;
-                response = SyviRioApi.WSRestV2Facade.FolderFilesGet(new SyviRioApi.WSSyncToolsRequest.Folders.ObRequestFolderFilesGET(obWsRequest, folderId, date, recursive, page, itemsPerPage), ouputFilePath, out nextPageLink);
+                response = SyviRioApi.WSRestV2Facade.FolderFilesGet(new SyviRioApi.WSSyncToolsRequest.Folders.ObRequestFolderFilesGET(obWsRequest, folderId, date, recursive, page, itemsPerPage), outputFilePath, out nextPageLink);
 
                 // The next page number is read from the "page=" parameter of the next-page link.
                 // Without one (last page), 1 is returned.
@@ -966,7 +966,7 @@ namespace DICommon.DMS
             return message;
         }
 
-        public static WebProxy CreatProxy(ProxyConfig proxyConfig, ref bool keepAlive)
+        public static WebProxy CreateProxy(ProxyConfig proxyConfig, ref bool keepAlive)
         {
             SyviRioApi.Common.LogFileManager.Debug("Start create proxy ", typeof(DMSHelper), null);
             WebProxy webProxy = null;
@@ -1011,9 +1011,9 @@ namespace DICommon.DMS
             return webProxy;
         }
 
-        public static List<PortalDocument> GetFolderFilesModified(string folderId, DashboardViewModel dashboardViwModel, MySqlConnection mySqlConnection, bool useLastExtractionDate)
+        public static List<PortalDocument> GetFolderFilesModified(string folderId, DashboardViewModel dashboardViewModel, MySqlConnection mySqlConnection, bool useLastExtractionDate)
         {
-            DateTime? lastExtracted = GetLastExtractionDate(dashboardViwModel.ImportID, mySqlConnection);
+            DateTime? lastExtracted = GetLastExtractionDate(dashboardViewModel.ImportID, mySqlConnection);
             List<PortalDocument> portalDocuments = new List<PortalDocument>();
             string lastExtractionDate = string.Empty;
             // With no stored date, or when the date is not used, an empty date is passed and the
@@ -1023,27 +1023,27 @@ namespace DICommon.DMS
                 lastExtractionDate = Convert.ToDateTime(lastExtracted).ToString(DIConst.PortalDateFormat);
             }
 
-            string output = GetCSVFileName(folderId, 1, dashboardViwModel.ImportID);
+            string output = GetCSVFileName(folderId, 1, dashboardViewModel.ImportID);
             LogManager.Info($"Start generating csv files from SyviRio Portal from {lastExtractionDate}", typeof(DMSHelper), null);
             // Page 1 is fetched first; each page's next-page link raises the page count, so pages
             // are fetched in order, 5000 items per page, until one has no next page. Each page
             // goes to its own CSV file.
-            int totalPageCount = DMSHelper.GetDmsDataForFolder(DIConfig.DIConfigInstance, folderId, "True", output, lastExtractionDate, "1", "5000");
+            int totalPageCount = DMSHelper.GetDmsDataForFolder(DIConfig.DIConfigInstance, folderId, "True", output, lastExtractionDate, "1", DIConst.ModifiedFilesPerPage);
             if (totalPageCount > 1)
             {
                 LogManager.Info($"{totalPageCount} csv files to generate from SyviRio Portal", typeof(DMSHelper), null);
             }
-            portalDocuments.AddRange(DIUtility.ImportDmsData(output, dashboardViwModel));
+            portalDocuments.AddRange(DIUtility.ImportDmsData(output, dashboardViewModel));
             for (int i = 2; i <= totalPageCount; i++)
             {
                 // Progress counts pages already started. For example, page 3 of 4 reports 75.0.
                 double progress = Math.Round(((double)i / (totalPageCount) * 100), 1);
-                dashboardViwModel.AddDIMessage(new DIMessage(ReportAction.Info, string.Format(Resource.DataImporterUI_ProgressionExtractionFromPortal, progress), "Black"));
+                dashboardViewModel.AddDIMessage(new DIMessage(ReportAction.Info, string.Format(Resource.DataImporterUI_ProgressionExtractionFromPortal, progress), DIConst.DefaultColor));
 
                 LogManager.Info($"Generate csv file {i}/{totalPageCount} from SyviRio Portal", typeof(DMSHelper), null);
-                output = GetCSVFileName(folderId, i, dashboardViwModel.ImportID);
-                totalPageCount = Math.Max(totalPageCount, DMSHelper.GetDmsDataForFolder(DIConfig.DIConfigInstance, folderId, "True", output, lastExtractionDate, i.ToString(), "5000"));
-                portalDocuments.AddRange(DIUtility.ImportDmsData(output, dashboardViwModel));
+                output = GetCSVFileName(folderId, i, dashboardViewModel.ImportID);
+                totalPageCount = Math.Max(totalPageCount, DMSHelper.GetDmsDataForFolder(DIConfig.DIConfigInstance, folderId, "True", output, lastExtractionDate, i.ToString(), DIConst.ModifiedFilesPerPage));
+                portalDocuments.AddRange(DIUtility.ImportDmsData(output, dashboardViewModel));
 
             }
             if (string.IsNullOrEmpty(lastExtractionDate))
@@ -1060,7 +1060,7 @@ namespace DICommon.DMS
 
         public static DateTime? GetLastExtractionDate(int importID, MySqlConnection mySqlConnection)
         {
-            dynamic extractDate = DbAccess.GetExtrabyImportId(importID, mySqlConnection);
+            string extractDate = DbAccess.GetExtrabyImportId(importID, mySqlConnection);
 
             // An empty stored value means no extraction yet. Any other value must parse as a date,
             // or DateTime.Parse throws.
