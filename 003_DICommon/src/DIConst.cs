@@ -148,7 +148,7 @@ namespace DICommon
 
         public const string DIDescription = "Data Importer";
 
-        public const int TmeoutDefaultValue = 30000;
+        public const int TimeoutDefaultValue = 30000;
 
         public const string NodePathSeparator = "|*OB*|";
 
@@ -217,7 +217,7 @@ namespace DICommon
 
         public const int DefaultNbDaysKeepDocs = 7;
         public const string FilingCategorySourceForFolderToQueueImport = "FilingToQueue";
-        public const string MeatadaSourceForFolderToQueueImport = "Login";
+        public const string MetadataSourceForFolderToQueueImport = "Login";
         public const string FilingCategorySourceForSynchronizationImport = "Synchronization";
         public const string MetadataSourceForSynchronizationImport = "Type";
 
