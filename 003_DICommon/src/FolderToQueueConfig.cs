@@ -32,11 +32,11 @@ namespace DICommon
         /// <returns></returns>
         public static FolderToQueueConfig Load()
         {
-            FolderToQueueConfig genericConfig = null;
+            FolderToQueueConfig folderToQueueConfig = null;
 
             try
             {
-                genericConfig = ObjectXMLSerializer<FolderToQueueConfig>.Load(DIConst.FolderToQueueConfigFile);
+                folderToQueueConfig = ObjectXMLSerializer<FolderToQueueConfig>.Load(DIConst.FolderToQueueConfigFile);
             }
             catch (Exception ex)
             {
@@ -52,7 +52,7 @@ namespace DICommon
                     DIConst.FolderToQueueConfigFile), ex);
             }
 
-            return genericConfig;
+            return folderToQueueConfig;
         }
 
         /// <summary>
